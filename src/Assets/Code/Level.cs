@@ -1,0 +1,9 @@
+namespace Assets.Code
+{
+    public class Level
+    {
+        public string musicXML ;
+        public string title;
+    }
+
+}
