@@ -361,7 +361,7 @@ public class CameraSettings : MonoBehaviour
     {
         try
         {
-            GameObject[] checked_toggles = JUtilities.get_all_children_recursive(parent, "Toggle_", 0);
+            List<GameObject> checked_toggles = JUtilities.get_all_children_recursive(parent, "Toggle_", 0);
             foreach (GameObject one in checked_toggles)
             {
                 // A matching child without a Toggle component throws here and is caught below,

@@ -11,8 +11,6 @@ using TMPro;
 
 using System.IO.Compression;
 using UnityEngine.Networking;
-using Assets.Code.APU;
-using UnityEngine.UIElements;
 using Unity.Services.Analytics;
 using Image = UnityEngine.UI.Image;
 

@@ -19,9 +19,11 @@ public class ConsoleToGUI : MonoBehaviour
     /// with the log type.
     /// </summary>
     static string myLog = "";
+    public static ConsoleToGUI Instance;
 
     void OnEnable()
     {
+        Instance = this;
         // The threaded callback can run on other threads, so Log takes m_lock before touching
         // myLog.
         Application.logMessageReceivedThreaded += Log;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using static MasterCanvas;
 
 /// <summary>
 /// Handles what will happen when the free game will be completed.

@@ -6,8 +6,6 @@ using Newtonsoft.Json.Linq;
 using Unity.Services.Analytics;
 using UnityEngine.Rendering;
 using static Assets.Code.LevelManager;
-using static MasterCanvas;
-using static ProductsManager;
 
 /// <summary>
 /// This is the whole game data of the player. It is created from JSON which should be called "UserGameData_XXXXXX.json" where XXXXXX are the last 6 numbers of our platforms' PlayerId. The elements and class names should stay as they are because they are being transfered in JSON. In our JSON we keep each characters' speed stage count.

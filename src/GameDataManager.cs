@@ -7,7 +7,6 @@ using System.IO;
 
 using System.Collections.Generic;
 using System.Text;
-using jp.kshoji.rtpmidi;
 using System.Linq;
 
 /// <summary>
@@ -174,7 +173,7 @@ static public partial class GameDataManager
 
 		SubPlayer subPlayer = m_product_game_data.subPlayers[new_subPlayer_index];
 
-		PlayerCharacter pc = PlayerCharactersSet.m_player_characters[subPlayer.active_character_index];
+		PlayerCharacters.CharacterData pc = PlayerCharactersSet.m_player_characters[subPlayer.active_character_index];
 		PlayerCharacters.Instance.update_buttons_image_with_active_character_sprite(pc);
 
 		return ret;
@@ -314,12 +313,12 @@ static public partial class GameDataManager
 	/// <returns>The user note naming.</returns>
 	static public NoteNaming get_user_note_naming()
 	{
-		// A stored preference other than NotSet always wins; the system language is consulted only
+		// A stored preference other than Unknown always wins; the system language is consulted only
 		// while nothing is stored, and the result is written back so later calls skip the lookup.
-		if (m_game_data.user_prefered_note_naming != (int)NoteNaming.NotSet) return (NoteNaming)m_game_data.user_prefered_note_naming;
+		if (m_game_data.user_prefered_note_naming != (int)NoteNaming.Unknown) return (NoteNaming)m_game_data.user_prefered_note_naming;
 		// The language result is cached in a static field, so a language change while the app runs
 		// is not picked up until the stored preference is cleared and the process restarts.
-		if (m_user_country_default_naming_method == NoteNaming.NotSet) m_user_country_default_naming_method = get_country_note_naming(Application.systemLanguage);      // read the system language only the first time
+		if (m_user_country_default_naming_method == NoteNaming.Unknown) m_user_country_default_naming_method = get_country_note_naming(Application.systemLanguage);      // read the system language only the first time
 		m_game_data.user_prefered_note_naming = (int)m_user_country_default_naming_method;    // remember it once chosen
 
 		return m_user_country_default_naming_method;
@@ -832,6 +831,8 @@ static public partial class GameDataManager
 
 
 
+
+	static public Product_data get_DEFAULT_PRODUCT() => new Product_data { ProductId = 1, Version = 1, is_default_product = true, Title = "PianoPatrol Version 1.0", Description = "Default program", IsFree = ProductFreeMode.FreeForEveryone, Courses = new Course_data[0] };
 
 	/// <summary>
 	/// Sets the product on program start.

@@ -308,7 +308,7 @@ public class JProductLicense : MonoBehaviour
         { 
             "Simple Click Sound 5", "success 1", "unlocked 2" 
         
-        }, pause_in_music_playing: false, callback_after_finish: callback_after_product_key_success);
+        }, false, callback: callback_after_product_key_success);
 
     }
 

@@ -1,4 +1,5 @@
 using Mirelix;
+using Assets.Code;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
@@ -279,7 +280,7 @@ public class JSettings : MonoBehaviour
             GameScore.reset_number_of_stars(i);
             GameScore.reset_level_score(sub_player, i);
             if (MapController.Instance != null)
-                MapController.Instance.draw_levelButton_stars_and_score(i);
+                MapController.Instance.draw_levelButton_stars_and_score(i, true);
         }
 
         // make level one have zero stars and zero score (it can be even passed, locking means removing all achievements)

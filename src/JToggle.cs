@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Assets.Code;
 using UnityEngine;
 using UnityEngine.UI;
 

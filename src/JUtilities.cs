@@ -18,6 +18,8 @@ using Assets.Code;
 public static class JUtilities
 {
     static Dictionary<string, GameObject> m_resources_instances = new Dictionary<string, GameObject>();
+    public static string m_master_code = "MASTER_CODE_PLACEHOLDER";
+    public static int m_client_version = GameDataManager.APP_VERSION;
     /// <summary>
     /// 24 vertices, four per face, so each face has its own corners and UVs. The box spans 0..1 on
     /// each axis with its corner at the origin, not centred.
@@ -1085,7 +1087,7 @@ public static class JUtilities
     /// "xxxab" (index 3). A null or empty search text returns an empty list, and the parent itself
     /// can be included.
     /// </summary>
-    static public List<GameObject> get_all_children_recursive(GameObject parent, string gobj_name_must_start_with, int max_indexOff_index)
+    static public List<GameObject> get_all_children_recursive(GameObject parent, string gobj_name_must_start_with, int max_indexOff_index = 0)
     {
         var children = parent.GetComponentsInChildren<Transform>(true); // get inactive as well.
         if (children == null || children.Length == 0)
@@ -1792,7 +1794,7 @@ public static class JUtilities
         finish_func(finish_function_parameter);
     } // ()
 
-    static public IEnumerator animate_object_zero_to_endScale(GameObject gobj, float duration_in_seconds, float end_scale, int num_of_360_spins, Action<object> finish_callback = null, object finish_function_parameter = null)
+    static public IEnumerator animate_object_zero_to_endScale(GameObject gobj, float duration_in_seconds, float end_scale, int num_of_360_spins = 0, Action<object> finish_callback = null, object finish_function_parameter = null)
     {
         (GameObject gobj, float end_scale, int num_of_360_spins) t = new(gobj, end_scale, num_of_360_spins);
         // Scale grows from 0 to end_scale and spins num_of_360_spins full turns about Z.
@@ -1878,6 +1880,24 @@ public static class JUtilities
 
         (GameObject gobj, Vector2 start_position, Vector2 end_position) t = new(gobj, start_position, end_position);
         yield return coroutine_interpolate(duration_in_seconds, t, animate_gobj_2D_position_frameStep, finished_func);
+    } // ()
+
+    static public IEnumerator animate_object_2D_position_and_scale(GameObject gobj, float duration_in_seconds, Vector2 end_position, Vector3 end_scale,
+        Action<object> finished_func = null, object finish_function_parameter = null)
+    {
+        (GameObject gobj, Vector2 start_position, Vector2 end_position, Vector3 start_scale, Vector3 end_scale) t = new(gobj, gobj.GetComponent<RectTransform>().anchoredPosition, end_position, gobj.transform.localScale, end_scale);
+        yield return coroutine_interpolate(duration_in_seconds, t, animate_gobj_2D_position_and_scale_frameStep, finished_func, finish_function_parameter);
+    } // ()
+
+    static void animate_gobj_2D_position_and_scale_frameStep(float one_to_zero_progress, object data_obj)
+    {
+        if (data_obj == null) return;
+        var data = (System.ValueTuple<GameObject, Vector2, Vector2, Vector3, Vector3>)data_obj;
+        if (data.Item1 == null)
+            return;
+
+        data.Item1.GetComponent<RectTransform>().anchoredPosition = data.Item2 + (data.Item3 - data.Item2) * (1 - one_to_zero_progress);
+        data.Item1.transform.localScale = data.Item4 + (data.Item5 - data.Item4) * (1 - one_to_zero_progress);
     } // ()
 
     static public IEnumerator animate_object_image_color(GameObject gobj, float duration_in_seconds, Color end_color)

@@ -260,7 +260,7 @@ public class J_sound_manager : MonoBehaviour {
         return is_playing_audio_source(m_multiple_sound_default_audio_source);
     }
 
-    public void play_multiple_sounds_consecutively(List<string> wav_files, bool play_last_one_in_loop, 
+    public void play_multiple_sounds_consecutively(List<string> wav_files, bool play_last_one_in_loop = false, 
         bool[] exit_flag = null, 
         float gap = 0, 
         Action callback = null, 

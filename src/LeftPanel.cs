@@ -1,11 +1,9 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using jp.kshoji.unity.midi;
 using System.Linq;
 using System.Collections.Generic;
 using TMPro;
-using jp.kshoji.unity.virtualmidi;
 using Assets.Code;
 
 public class LeftPanel : MonoBehaviour
@@ -188,7 +186,7 @@ public class LeftPanel : MonoBehaviour
     public static void show_press_C_and_E_text()
     {
         // The prompt is shown only while connected, and then only at the fireworks stage or on the
-        // closed-level screen.
+        // panels.
         if (m_current_connection_state != true)
         {
             show_press_C_and_E_text(false);
@@ -201,7 +199,7 @@ public class LeftPanel : MonoBehaviour
             return;
         }
 
-        if (LevelManager.m_GUI_currently_visible == LevelManager.GUI_when_level_finishes.ClosedLevel_According_To_GameData
+        if (LevelManager.m_GUI_currently_visible == LevelManager.GuiType.Panels
             )
             show_press_C_and_E_text(true);
         else
@@ -789,7 +787,7 @@ public class LeftPanel : MonoBehaviour
             is_connected = true;
 
         if (!quiete_mode)
-            JLogger.Instance.JDebug_Log("Midi connection", comment: string.Format("is_connected={0}", is_connected), print_to_console: true);
+            JLogger.Instance.JDebug_Log(category: "Midi connection", text: string.Format("is_connected={0}", is_connected));
 
         if (Instance != null)
         {

@@ -87,10 +87,7 @@ public class LevelComplitedBonus : MonoBehaviour
         int number_of_times_level_finished = GameScore.get_number_of_times_level_finished_at_all_speeds(sub_player, -1);
         int number_of_time_level_finished_at_speed = GameScore.get_number_of_times_level_finished_at_speed(sub_player, GameDataManager.m_lowest_level_speed, -1);
         CharacterData characterData = PlayerCharactersSet.m_player_characters[sub_player.active_character_index];
-        // characterData.speed is an int, so dividing by 100 is integer division and truncates
-        // before Math.Round sees it; e.g. 90 BPM at speed 115 gives 10350 / 100 = 103, not 103.5
-        // rounded to 104.
-        int real_bpm = (int)Math.Round(level_orig_bpm * characterData.speed / 100);
+        int real_bpm = (int)Math.Round(level_orig_bpm * characterData.speed / 100f);
 
         m_level_complition_count_text.text = get_complition_count_text(sub_player, number_of_times_level_finished, number_of_time_level_finished_at_speed,
             GameDataManager.m_lowest_level_speed, level_orig_bpm, real_bpm);
@@ -148,7 +145,7 @@ public class LevelComplitedBonus : MonoBehaviour
         }
 
         CharacterData characterData = PlayerCharactersSet.m_player_characters[sub_player.active_character_index];
-        int real_bpm = (int)Math.Round(level_orig_bpm * characterData.speed / 100);
+        int real_bpm = (int)Math.Round(level_orig_bpm * characterData.speed / 100f);
 
         // An override equal to the character BPM would show "+ 0", so it is dropped.
         if (current_bpm > 0 && current_bpm == real_bpm)
@@ -216,7 +213,7 @@ public class LevelComplitedBonus : MonoBehaviour
 
     private void set_reward_image(SubPlayer sub_player, int num_of_stars, CharacterData character_data, int number_of_time_level_finished_at_speed)
     {
-        Sprite reward_sprite = GameScore.get_reward_sprite(character_data, number_of_time_level_finished_at_speed);
+        Sprite reward_sprite = car.get_reward_sprite(character_data, number_of_time_level_finished_at_speed);
         JUtilities.set_GameObject_sprite(m_reward_image, reward_sprite);
 
         // Its the highest speed default reward, or something above

@@ -36,7 +36,7 @@ public class MemoryReporter : MonoBehaviour {
         // S + 0: Sounds (Audio)
         if (CheckCombo(Keyboard.current.sKey, Keyboard.current.digit0Key)) ToggleReport("Audio");
         // M + 0: Meshes
-        if (CheckCombo(Keyboard.current.mireLix, Keyboard.current.digit0Key)) ToggleReport("Meshes");
+        if (CheckCombo(Keyboard.current.mKey, Keyboard.current.digit0Key)) ToggleReport("Meshes");
         // A + 0: All
         if (CheckCombo(Keyboard.current.aKey, Keyboard.current.digit0Key)) ToggleReport("All");
     }

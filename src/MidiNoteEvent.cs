@@ -1,8 +1,4 @@
 using UnityEngine;
-using jp.kshoji.midi;
-using jp.kshoji.driver.midi.util;
-using jp.kshoji.driver.midi.device;
-using jp.kshoji.driver.midi.listener;
 
 
 public class MidiNoteEvent

@@ -49,7 +49,7 @@ public class PanelsManager : MonoBehaviour
 
     void Update()
     {
-        process_midi_keyboard_events_collected_just_sounds(Mirelix.JMidiUtils.m_midi_note_event_queue);
+        process_midi_keyboard_events_collected_just_sounds(car.m_midi_note_event_queue);
     }
 
     private void process_midi_keyboard_events_collected_just_sounds(ConcurrentQueue<MidiNoteEvent> midi_note_event_queue)
@@ -71,7 +71,7 @@ public class PanelsManager : MonoBehaviour
         while (!midi_note_event_queue.IsEmpty)
         {
             // This is useful to see whether we have a problem that the period in which this function processes the notes is less than incoming midi events     
-            Mirelix.JMidiUtils.Debug_Log_if_value_is_big("Note event queue size=" + midi_note_event_queue.Count, midi_note_event_queue.Count, 7);
+            car.Debug_Log_if_value_is_big("Note event queue size=" + midi_note_event_queue.Count, midi_note_event_queue.Count, 7);
 
             if (!midi_note_event_queue.TryDequeue(out var midiNoteEvent))
                 break;

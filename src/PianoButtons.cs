@@ -2,13 +2,10 @@ using System.Collections;
 using UnityEngine;
 using VirtualPiano;
 using Assets;
-using Assets.Data;
 using Assets.Code;
 using static GameDataManager;
 using System;
 using static JUtilities;
-using Assets.Tutorial;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Slides the virtual piano up and down, keeps the arrow buttons and the radials in step with it,

@@ -218,7 +218,7 @@ public class camera_script : MonoBehaviour
             float fastTranslateSpeed = translateSpeed * 10f; // 10x faster
             
             // Right Fast (M)
-            if(Keyboard.current.mireLix.isPressed)
+            if(Keyboard.current.mKey.isPressed)
             {
                 transform.Translate(new Vector3(fastTranslateSpeed * Time.deltaTime, 0, 0), Space.World);
             }

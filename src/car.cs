@@ -1136,13 +1136,13 @@ public class car : MonoBehaviour
         // were cleared. Only the stripe is hidden.
         if (!flying_missile_exists)
         {
-            create_buildings.show_stripe(null, midi_num, show_or_hide: false);
+            create_buildings.show_stripe(null, midi_num, show: false);
             Debug.Log("Key was released but no flying missile found ! key_number=" + key_number.ToString() + " LeftPanel currently pressed=" + LeftPanel.get_currently_pressed_keys() +
                 "   m_game_stage =" + m_game_stage.ToString() + " num of missiles in dic=" + m_keyNum_FlyingMissiles_dic.Count.ToString() + " missiles key number in dic=" + string.Join(",", m_keyNum_FlyingMissiles_dic.Keys.ToArray()));
             return;
         }
         m_all_notes.TryGetValue(missile_data.target_note_id, out JNoteData target_note_data);
-        create_buildings.show_stripe(target_note_data, midi_num, show_or_hide: false);
+        create_buildings.show_stripe(target_note_data, midi_num, show: false);
 
         // The missile leaves the flying dictionary before its explosion is made, so the counters
         // stay in step with the dictionary.
@@ -1204,7 +1204,7 @@ public class car : MonoBehaviour
             set_note_color(note_data, m_active_color_scheme.note_killed_color);
             if (show_destroyed_text_on_target_hit)
             {
-                JAnimateAlphaJob.do_job(m_destroyed_text, 1f, 0f, show_time_in_seconds: 3);
+                JAnimateAlphaJob.do_job(m_destroyed_text, 1f, 0f, speed: 3);
             }
             if (make_explosion_sound_on_target_hit)
             {
@@ -1369,14 +1369,14 @@ public class car : MonoBehaviour
         if (standBy_missile == null && number_in_range == true)
         {
             //there is no standby missile so lets shoot directly to the location of the blueBar
-            create_buildings.show_stripe(null, midi_number, show_or_hide: true);
-            Vector3 target_location = get_target_location_according_to_blueBar(midi_number);
+            create_buildings.show_stripe(null, midi_number, show: true);
+            Vector3 blueBar_target_location = get_target_location_according_to_blueBar(midi_number);
 
             // standBy_missile is null here, so the missile starts from the stored start position
             // for this key.
             GameObject missile = get_missile_and_set_its_position(key_number, standBy_missile);
-            missile.transform.LookAt(target_location);
-            FlyingMissileData missile_data = new FlyingMissileData(missile, key_number, null, -1, missile.transform.position, target_location, m_default_missile_fly_time_when_no_target);
+            missile.transform.LookAt(blueBar_target_location);
+            FlyingMissileData missile_data = new FlyingMissileData(missile, key_number, null, -1, missile.transform.position, blueBar_target_location, m_default_missile_fly_time_when_no_target);
             add_flying_missile(key_number, missile_data, velocity);
 
             //if we are in Started stage mark wrong note
@@ -1396,7 +1396,7 @@ public class car : MonoBehaviour
         // to the missed list.
         JNoteData target_note_data = find_target_note(midi_number, m_quarters_allowed_before_blueBar, m_quarters_allowed_after_blueBar, m_left_note_targets, get_active_time_passed_from_beginning(), m_bpm, out Vector3 target_location);
 
-        create_buildings.show_stripe(target_note_data, midi_number, show_or_hide: true);
+        create_buildings.show_stripe(target_note_data, midi_number, show: true);
 
         TimeSpan missile_fly_time = m_default_missile_fly_time_when_no_target;
         GameObject target_note_gobj = null;
@@ -1554,7 +1554,7 @@ public class car : MonoBehaviour
         JAnimateColorJob.stop_job(m_finger_holdIt_text, m_finger_Shoot_text);
         UnityEngine.Color start_color = new UnityEngine.Color(1f, 0.5f, 0f);
         UnityEngine.Color end_color = new UnityEngine.Color(0.2f, 0.1f, 0f);
-        JAnimateColorJob.do_job(m_finger_ReleaseKey_text, start_color, end_color, show_time_in_seconds: 5f);
+        JAnimateColorJob.do_job(m_finger_ReleaseKey_text, start_color, end_color, speed: 5f);
 
         if (should_make_Release_voice_hint())
         {
@@ -1582,7 +1582,7 @@ public class car : MonoBehaviour
         JAnimateColorJob.stop_job(m_finger_holdIt_text, m_finger_ReleaseKey_text);
         UnityEngine.Color start_color = new UnityEngine.Color(1f, 0f, 0f);
         UnityEngine.Color end_color = new UnityEngine.Color(0.2f, 0f, 0f);
-        JAnimateColorJob.do_job(m_finger_Shoot_text, start_color, end_color, show_time_in_seconds: 5f);
+        JAnimateColorJob.do_job(m_finger_Shoot_text, start_color, end_color, speed: 5f);
 
         if (should_make_shoot_voice_hint())
         {
@@ -2768,7 +2768,7 @@ public class car : MonoBehaviour
     private bool m_exit_car_engine_sound = false;
     private void Update()
     {
-        JPianoSounds.preload_some_audio_clips(GameDataManager.m_game_data.selected_sound, do_StartMoveAndNotes_only: 4);
+        JPianoSounds.preload_some_audio_clips(GameDataManager.m_game_data.selected_sound, 4);
 
         int comment = 1;
 
@@ -3583,8 +3583,8 @@ public class car : MonoBehaviour
     private void clear_main_game_canvas()
     {
         GuiManager.deactivate_all_game_panels();
-        GameScore.show_life_panel(active: false);
-        LeftPanel.show_left_panel(active: false);
+        GameScore.show_life_panel(show: false);
+        LeftPanel.show_left_panel(show: false);
         m_eye_settings_button.SetActive(false);
         m_camera_settings_top_gobj.SetActive(false);
         m_TimeLeft_parent.SetActive(false);
@@ -3636,9 +3636,9 @@ public class car : MonoBehaviour
             yield break; //looks like this was already unlocked so no need to play and show anything
         }
        
-        J_sound_manager.Instance.play_multiple_sounds_consecutively(new List<string> { "success 1", "show_time_unlocked", "unlocked 2" }, play_sequentially: false, callback_when_done: callback_to_unlock_ShowTime);
+        J_sound_manager.Instance.play_multiple_sounds_consecutively(new List<string> { "success 1", "show_time_unlocked", "unlocked 2" }, false, callback: callback_to_unlock_ShowTime);
         UnityEngine.Color end_color = new UnityEngine.Color(0.7f, 0.85f, 1f);
-        JAnimateColorJob.do_job(m_button_play_locked, UnityEngine.Color.gray, end_color, show_time_in_seconds: 5f);
+        JAnimateColorJob.do_job(m_button_play_locked, UnityEngine.Color.gray, end_color, speed: 5f);
     }
 
 
@@ -3651,7 +3651,7 @@ public class car : MonoBehaviour
             UnityEngine.Color start_color = new UnityEngine.Color(0.1875f, 0.71875f, 1f);
             UnityEngine.Color end_color = new UnityEngine.Color(0.1875f / 2, 0.71875f / 2, 1f / 2);
             JAnimateColorJob.do_job(m_success_text, start_color, end_color, 2f);
-            J_sound_manager.Instance.play_multiple_sounds_consecutively(new List<string> { "success 1", "UA_Mission_Complete" }, play_sequentially: false, callback_when_done:  callback_finished_training);
+            J_sound_manager.Instance.play_multiple_sounds_consecutively(new List<string> { "success 1", "UA_Mission_Complete" }, false, callback:  callback_finished_training);
             return;
         }
 
@@ -3673,7 +3673,7 @@ public class car : MonoBehaviour
         UnityEngine.Color start_color = new UnityEngine.Color(0.1875f, 0.71875f, 1f);
         UnityEngine.Color end_color = new UnityEngine.Color(0.1875f / 2, 0.71875f / 2, 1f / 2);
         JAnimateColorJob.do_job(m_success_text, start_color, end_color, 2f);
-        J_sound_manager.Instance.play_multiple_sounds_consecutively(new List<string> { "success 1", "UA_Mission_Complete" }, play_sequentially: false, callback_when_done: callback_finished_training);
+        J_sound_manager.Instance.play_multiple_sounds_consecutively(new List<string> { "success 1", "UA_Mission_Complete" }, false, callback: callback_finished_training);
     }
 
 
@@ -3824,7 +3824,7 @@ public class car : MonoBehaviour
         {
             m_final_score_text.text = "New High Score: " + score.ToString() + "  😀";
         }
-        JAnimateAlphaJob.do_job(m_final_score_text.gameObject, 1, 0);
+        JAnimateAlphaJob.do_job(m_final_score_text.gameObject, 1, alpha2: 0);
     }
 
     private IEnumerator do_fireworks(float darkeness_effect_seconds, int firework_duration_in_seconds, Vector3 fireworks_location, bool do_fireworks, bool do_epic_victory, bool do_score_summary, bool hide_score_radials, bool unlock_new_level, bool course_completed, Course_data current_course, bool free_game_completed, bool all_game_level_finished, int num_of_stars_achieved, bool new_star_count_high_score, bool three_stars_for_the_first_time, bool new_high_score)
@@ -3969,7 +3969,7 @@ public class car : MonoBehaviour
         sub_player.passed_training_in_highest_unlocked_level = true;
         GameDataManager.SaveGameDataJson(JFileDataType.ProductSession);
 
-        GameScore.show_life_panel(active: true);
+        GameScore.show_life_panel(show: true);
         m_eye_settings_button.SetActive(true);
         m_camera_settings_top_gobj.SetActive(true);
         Buttons_panel.Instance.gameObject.SetActive(true);
@@ -4651,7 +4651,7 @@ public class car : MonoBehaviour
         m_TimeLeft_spinner.gameObject.SetActive(false);
         m_TimeLeft_text.gameObject.SetActive(true);
         m_is_mission_failed = false;
-        LeftPanel.show_press_C_and_E_text(is_visible: false);
+        LeftPanel.show_press_C_and_E_text(show: false);
         LeftPanel.reset_wait_for_keys_pressed_event("set_game_stage_started_play_metronome()");
         m_exit_car_engine_sound = false;
 
@@ -4920,9 +4920,9 @@ public class car : MonoBehaviour
         }
         bool CDE_active = false;
         bool DoReMi_active = false;
-        // The text options are bit flags. Written controls the notes, and Keyboard controls the
+        // The text options are bit flags. SheetMusic controls the notes, and Piano controls the
         // key labels.
-        if ((show_notes_mode & Buttons_panel.ShowNotesText.Written) > 0)
+        if ((show_notes_mode & Buttons_panel.ShowNotesText.SheetMusic) > 0)
         {
             if (note_naming == NoteNaming.CDE)
             {
@@ -4947,7 +4947,7 @@ public class car : MonoBehaviour
 
         CDE_active = false;
         DoReMi_active = false;
-        if ((show_notes_mode & Buttons_panel.ShowNotesText.Keyboard) > 0)
+        if ((show_notes_mode & Buttons_panel.ShowNotesText.Piano) > 0)
         {
             if (note_naming == NoteNaming.CDE)
             {

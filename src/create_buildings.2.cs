@@ -1,6 +1,4 @@
 using Assets.Code;
-using Assets.Scripts;
-using JSAM;
 using MusicXml.Domain;
 using Newtonsoft.Json;
 using System;
@@ -8,9 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using static create_player_scene;
-using static JHandsBuilding;
-using static JHandsBuilding.hand_piano_text_gobjs;
 
 public partial class create_buildings : MonoBehaviour
 {
@@ -593,7 +588,7 @@ public partial class create_buildings : MonoBehaviour
                             // direction, the slur is drawn to imitate it. The ties must therefore
                             // be drawn before the slurs.
                             bool mimic_tied_notes = is_tied_curve_on_the_same_pos(is_up_slur, start_slur_note.quarters_from_beginning, tied_curves);
-                            GameObject slur_curve_gobj = JBezierNoteCurve.Slur_draw(is_up_slur, start_slur_note, end_slur_note, m_building_box_height, UnityEngine.Color.magenta, m_musicXML_tenths, mimic_tied_notes);
+                            GameObject slur_curve_gobj = JBezierNoteCurve.Slur_draw(is_up_slur, start_slur_note, end_slur_note, m_building_box_height, UnityEngine.Color.magenta, m_musicXML_tenths, mimic_tied_notes, false);
                             slur_curve_gobj.transform.SetParent(m_Slur_curves_parent.transform);
 
                             // advance to the next slur

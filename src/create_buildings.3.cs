@@ -103,7 +103,7 @@ public partial class create_buildings : MonoBehaviour {
 
     internal static void show_stripe(JNoteData target_note, int midi_number, bool show) {
 
-        if (GameDataManager.m_game_data.stripes_mode == StripeMode.None) {
+        if (GameDataManager.m_game_data.stripes_mode == StripeMode.Never) {
             return;
         }
 
@@ -673,7 +673,7 @@ public partial class create_buildings : MonoBehaviour {
         return (float)0.2 + (float)0.2 * fifths_abs;
     }
 
-    JMeasureData[] get_measure_data_array(int ScoreStaff_index, int number_of_measures) {
+    JMeasureData[] get_measure_data_array(int ScoreStaff_index, int number_of_measures = -1) {
         // The array is made once for each staff and reused. A later call with a different measure
         // count gets the first array back.
         if (m_staff_measure_data[ScoreStaff_index] == null && number_of_measures < 0) { //shouldnt happen

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Code.DataBase;
-using Assets.Code.note_prefabs;
-using DefaultNamespace;
 using JetBrains.Annotations;
 using MusicXml.Domain;
 using UnityEngine;
@@ -887,8 +884,9 @@ public partial class create_buildings : MonoBehaviour
 				}
 
 				/// <summary>
-				/// A note number counts diatonic steps: 7 per octave from octave 4, plus 12 for an
-				/// F clef and 6 for a G clef, so both staves share one vertical scale.
+				/// A note number counts diatonic steps: 7 per octave from octave 4, plus 18 for an
+				/// F clef and 6 for a G clef, so both staves share one vertical scale: the bottom
+				/// line (E4 treble, G2 bass, 12 steps lower) is 0 and the top line 8.
 				/// </summary>
 				int get_note_number(char step, int octave, ClefSign clef_sign)
 				{
@@ -899,7 +897,7 @@ public partial class create_buildings : MonoBehaviour
 
 					if (clef_sign == ClefSign.F)
 					{
-						number += 12;
+						number += 18;
 					}
 					else if (clef_sign == ClefSign.G)
 					{

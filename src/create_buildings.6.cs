@@ -1,10 +1,3 @@
-using Assets.Code.Exceptions;
-using Assets.Code.JLib;
-using Assets.Code.JUtilities;
-using Assets.Code.Models;
-using Assets.Code.Services;
-using Assets.Code.Services.Utilities;
-using jp.kshoji.rtpmidi;
 using MusicXml;
 using MusicXml.Domain;
 using Newtonsoft.Json;

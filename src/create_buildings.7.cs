@@ -2,8 +2,6 @@ using MusicXml.Domain;
 using System;
 using UnityEngine;
 
-using static Assets.Code.UI.TranslateDynamicTexts;
-using UI.Tooltips;
 
 /// <summary>
 /// Here we create the buildings

@@ -14,7 +14,21 @@ public partial class create_buildings : MonoBehaviour
 {
     public static create_buildings Instance;
 
-    public static Dictionary<string, int> m_dynamicsVolume;
+    // Volume of each dynamic, 0-128 (note_volume). 100 is the level notes have before any dynamic
+    // and the one the loudness check skips, so mf (the usual default) is 100: softer marks are
+    // below it, louder ones above. "ff" is the top of the scale that set_notes_volume maps onto
+    // velocities 0-127; fff is as loud.
+    public static Dictionary<string, int> m_dynamicsVolume = new Dictionary<string, int>()
+    {
+        { "ppp", 44 },
+        { "pp", 58 },
+        { "p", 72 },
+        { "mp", 86 },
+        { "mf", 100 },
+        { "f", 114 },
+        { "ff", 128 },
+        { "fff", 128 }
+    };
     public float m_beam_line_width = 4f;
 
     void Start()
@@ -103,7 +117,10 @@ public partial class create_buildings : MonoBehaviour
     public static GameObject m_terrain_parent;
     public static GameObject m_road_parent;
 
-    static int m_level_built;
+    // -1: no level is kept (0 is the first level). init_level does not record the level it builds:
+    // starting the same level again must rebuild it, since CreateCity lays a new terrain and road
+    // under LevelParent and the level's end hides LevelParent.
+    static int m_level_built = -1;
 
     GameObject m_grand_staff_gobj;
     List<GameObject> m_staff_top_gobj_list;
@@ -165,15 +182,25 @@ public partial class create_buildings : MonoBehaviour
     const float m_quarters_gap_between_buildings_after_backward_repeat_sign = 1.0f; // about 10 cm
     bool m_one_time_init_was_done = false;
 
-    float CROSS_OVER_TEXT_FACTOR;
-    JAnimateAlpha m_cross_over_text_blink;
-    Dictionary<CrossOverType, string> m_cross_over_text;
-    Color32 m_dynamics_color;
+    // Text scale of the cross-over hints: 1 is a regular (12 point) MusicXML word.
+    float CROSS_OVER_TEXT_FACTOR = 1f;
+    JAnimateAlpha m_cross_over_text_blink = JAnimateAlpha.BLINK;
+    Dictionary<CrossOverType, string> m_cross_over_text = new Dictionary<CrossOverType, string>()
+    {
+        { CrossOverType.Nothing, "" },
+        { CrossOverType.ThumbUnder, "Thumb Under" },
+        { CrossOverType.FingerOver, "Finger Over" },
+        { CrossOverType.Jump, "Jump" }
+    };
+    // Light blue, set apart from the orange (255, 178, 102) of the note words.
+    Color32 m_dynamics_color = new Color32(102, 178, 255, 255);
 
-    static Dictionary<int, double> m_voice_duration_debugDic;
+    static Dictionary<int, double> m_voice_duration_debugDic = new Dictionary<int, double>();
     static int m_last_division;
 
-    Dictionary<char, int> m_char_to_note_number;
+    // Step letter to note number (see get_note_number): with the G clef's +6, E4, the bottom line
+    // of the treble staff, is 0 and B4, the middle line, is 4. C=-8 D=-7 E=-6 F=-5 G=-4 A=-3 B=-2.
+    Dictionary<char, int> m_char_to_note_number = JMusic.m_NoteChar_to_num_0_6.ToDictionary(kv => kv.Key, kv => kv.Value - 8);
 
 
     public void init_level(int level_number)

@@ -767,7 +767,7 @@ namespace Mirelix
             }
 
             J_sound_manager.play_sound("Disconnected");
-            MessageBox.Show2Btns("Connect Your Piano Keyboard", "Please connect your piano keyboard to play.\n\nIf it's already plugged in, try reconnecting it.\r\n\r\nIf you don't have a piano keyboard, press \"Get a Piano Patrol keyboard\"\r\n\r\nYou can proceed by using the computer keyboard instead of a piano, but please be aware that gameplay is limited this way.", "Get a Piano Patrol Keyboard", "Use Computer Keyboard", buy_midi_keyboard_pressed, 0, field_BTN2: show_PC_keyboard_key_mapping, val_BTN2: level_index);
+            MessageBox.Show2Btns("Connect Your Piano Keyboard", "Please connect your piano keyboard to play.\n\nIf it's already plugged in, try reconnecting it.\r\n\r\nIf you don't have a piano keyboard, press \"Get a Piano Patrol keyboard\"\r\n\r\nYou can proceed by using the computer keyboard instead of a piano, but please be aware that gameplay is limited this way.", "Get a Piano Patrol Keyboard", "Use Computer Keyboard", buy_midi_keyboard_pressed, 0, button2_func: show_PC_keyboard_key_mapping, button2_function_param: level_index);
             MessageBox.Instance.animate_messageBox();
 
         }
@@ -793,7 +793,7 @@ namespace Mirelix
             J_sound_manager.play_sound("Disconnected");
             // On mobile the second button starts the level flow directly, without a mapping
             // screen.
-            MessageBox.Show2Btns("Connect Your Piano Keyboard", "Please connect your piano keyboard to play.\n\nIf it's already plugged in, try reconnecting it.\r\n\r\nIf you don't have a piano keyboard, press \"Get a Piano Patrol keyboard\"\r\n\r\nYou can proceed by tapping the on-screen piano vehicle (or use \"Auto Play\"), but please be aware that gameplay is very limited this way.", "Get a Piano Patrol Keyboard", "Play without a piano", buy_midi_keyboard_pressed, 0, field_BTN2: do_play_game_or_show_newCoursePanel, val_BTN2: level_index);
+            MessageBox.Show2Btns("Connect Your Piano Keyboard", "Please connect your piano keyboard to play.\n\nIf it's already plugged in, try reconnecting it.\r\n\r\nIf you don't have a piano keyboard, press \"Get a Piano Patrol keyboard\"\r\n\r\nYou can proceed by tapping the on-screen piano vehicle (or use \"Auto Play\"), but please be aware that gameplay is very limited this way.", "Get a Piano Patrol Keyboard", "Play without a piano", buy_midi_keyboard_pressed, 0, button2_func: do_play_game_or_show_newCoursePanel, button2_function_param: level_index);
             MessageBox.Instance.animate_messageBox();
 
         }
@@ -815,7 +815,7 @@ namespace Mirelix
                 StartingCoursePanel.m_current_level_index = level_index;
                 m_new_course_panel.SetActive(true);
                 JUtilities.set_CanvasGroup_alpha(m_new_course_panel, 0);
-                JAnimateAlphaJob.do_job(m_new_course_panel, 1.0f, 0.5f);
+                JAnimateAlphaJob.do_job(m_new_course_panel, 1.0f, speed: 0.5f);
             }
             else
             {

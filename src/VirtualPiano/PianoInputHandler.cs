@@ -178,7 +178,7 @@ namespace VirtualPiano
             if (Buttons_panel.m_pause_piano_mouse_clicks)
                 return;
 
-            MidiNoteEvent note_event = new MidiNoteEvent(midi_number, is_press_event, 128, false);
+            MidiNoteEvent note_event = new MidiNoteEvent(midi_number, is_press_event, 128);
             car.m_midi_note_event_queue.Enqueue(note_event);
         }
     }

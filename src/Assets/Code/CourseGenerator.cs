@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using Assets.Scripts;
 using System.Collections.Generic;
 
 namespace Assets.Code

@@ -172,6 +172,22 @@ namespace Assets.Code
         StagingOnly,
         AvailableForProduction
     }
+
+    public enum ProductFreeMode
+    {
+        FreeForEveryone = 0,
+        NeedsProductKey
+    }
+
+    public enum UpdatePolicyMode
+    {
+        OnClientRequestButForceUpdateIfBelowMinVersion = 0
+    }
+
+    public enum RemoveProductFromPlayers
+    {
+        Dont = 0
+    }
 }
 
 
@@ -193,3 +209,10 @@ public enum StripeMode
     OnlyWhenWrongNote,
     Always
 };
+
+public enum PanelEnum
+{
+    BuyFullVersionPC,
+    PurchaseCompleted,
+    Select_SubPlayer
+}

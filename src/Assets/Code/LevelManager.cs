@@ -1804,7 +1804,7 @@ namespace Assets.Code
         static IEnumerator load_bg_music_audioClip(int level)
         {
             JPianoSounds.set_bg_music_IsActive(false);
-            car.Instance.set_BgMusic_button_color(false);
+            car.Instance.set_BgMusic_button_color(false, 0);
             car.Instance.m_BgMusic_numberButton.SetActive(false);
             car.Instance.m_BgMusic_button.SetActive(false);
 

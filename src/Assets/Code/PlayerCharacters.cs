@@ -721,7 +721,7 @@ namespace Assets.Code
         public bool is_default_product;
         public int Version;
         public int ForceAciveIapLicense = (int)(0);
-        public EnvAvailability IsActive = EnvAvailability.ProductionProdcut;
+        public EnvAvailability IsActive = EnvAvailability.AvailableForProduction;
         public int MinVersionAllowed = 0;
         public RemoveProductFromPlayers ProductNeedToBeRemoved = RemoveProductFromPlayers.Dont;
         public string VideoLibraryUrl;

@@ -1,4 +1,3 @@
-using MusicXMLScore;
 using System.Collections;
 using System.Collections.Generic;
 using System;

@@ -1,0 +1,134 @@
+// The start: what the engine does when it loads the game's first scene, runs frames and passes on a user's input.
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Text;
+using jp.kshoji.unity.midi.win32;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+public class GameHost : IDisposable
+{
+    public const float FrameSeconds = 0.02f;
+    readonly Stopwatch m_clock = Stopwatch.StartNew();
+    double m_last;
+    Servers.StandInServer m_gameServer, m_signInServer;
+
+    /// Starts the server stand-ins and loads the scene, with the saved data in dataFolder.
+    public GameHost(string dataFolder, bool startServers = true)
+    {
+        Application.persistentDataPath = dataFolder;
+        System.IO.Directory.CreateDirectory(dataFolder);
+        if (startServers)
+        {
+            m_gameServer = Servers.GameServerStandIn.Start();
+            m_signInServer = Servers.SignInStandIn.Start(0);
+        }
+        UnityEngine.Scene.Clear();
+        GameScene.Build(m_signInServer?.Url);
+        MidiPlugin.Instance.ConnectDevice("MIDI keyboard");
+        Frame();
+    }
+
+    public void StopGameServer() { m_gameServer?.Stop(); m_gameServer = null; }
+
+    /// One frame, with the time that really passed since the last one.
+    public void Frame()
+    {
+        double now = m_clock.Elapsed.TotalSeconds;
+        PlayerLoop.RunFrame((float)Math.Max(now - m_last, 0.001));
+        m_last = now;
+    }
+
+    /// Runs frames in real time for the given seconds.
+    public void Wait(double seconds)
+    {
+        var until = m_clock.Elapsed.TotalSeconds + seconds;
+        do { System.Threading.Thread.Sleep((int)(FrameSeconds * 1000)); Frame(); } while (m_clock.Elapsed.TotalSeconds < until);
+    }
+
+    /// One input line: click, type, key, note, release, wait, show. Returns what it prints.
+    public string Command(string line)
+    {
+        var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length == 0) return "";
+        string arg = parts.Length > 1 ? parts[1] : "";
+        switch (parts[0])
+        {
+            case "click":
+                var go = GameObject.Find(arg);
+                if (go == null) return "no active object " + arg;
+                ExecuteEvents.Click(go);
+                break;
+            case "type":
+                var sp = arg.Split(' ', 2);
+                var field = GameObject.Find(sp[0]);
+                if (field == null) return "no active object " + sp[0];
+                var input = field.GetComponent<TMP_InputField>();
+                if (input == null) return "no input field at " + sp[0];
+                input.ActivateInputField();
+                input.text = sp.Length > 1 ? sp[1] : "";
+                input.DeactivateInputField();
+                break;
+            case "key":
+                var k = arg.Split(' ');
+                var key = Keyboard.current.Key(k[0]);
+                if (k.Length > 1) key.Set(k[1] == "down");
+                else { key.Set(true); Frame(); Frame(); key.Set(false); }
+                break;
+            case "note":
+                var n = arg.Split(' ');
+                MidiPlugin.Instance.NoteOn(int.Parse(n[0]), n.Length > 1 ? int.Parse(n[1]) : 100);
+                break;
+            case "release":
+                MidiPlugin.Instance.NoteOff(int.Parse(arg));
+                break;
+            case "wait":
+                Wait(double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+                break;
+            case "show":
+                return Screen();
+            default:
+                return "unknown command: " + parts[0];
+        }
+        Frame();
+        return "";
+    }
+
+    /// The screen as text: every active object, indented by depth, with what it shows.
+    public static string Screen()
+    {
+        var sb = new StringBuilder();
+        void Walk(Transform t, int depth)
+        {
+            if (!t.gameObject.activeSelf) return;
+            var line = new StringBuilder(new string(' ', depth * 2) + t.name);
+            foreach (var c in t.gameObject.GetComponents<Component>())
+            {
+                switch (c)
+                {
+                    case TMP_Text txt when txt.text != "": line.Append($" \"{txt.text.Replace("\n", "\\n")}\""); break;
+                    case Text txt when txt.text != "": line.Append($" \"{txt.text.Replace("\n", "\\n")}\""); break;
+                    case TMP_InputField f: line.Append($" [input \"{f.text}\"]"); break;
+                    case Toggle tg: line.Append(tg.isOn ? " [on]" : " [off]"); break;
+                    case Slider sl: line.Append($" [slider {sl.value}]"); break;
+                    case Button b when !b.interactable: line.Append(" [disabled]"); break;
+                }
+            }
+            sb.AppendLine(line.ToString());
+            foreach (Transform ch in t) Walk(ch, depth + 1);
+        }
+        foreach (var root in UnityEngine.Scene.AllObjects(false).Where(g => g.transform.parent == null).ToArray()) Walk(root.transform, 0);
+        return sb.ToString();
+    }
+
+    public void Dispose()
+    {
+        UnityEngine.Scene.Clear();
+        m_gameServer?.Stop();
+        m_signInServer?.Stop();
+    }
+}

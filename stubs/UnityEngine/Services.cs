@@ -1,0 +1,294 @@
+// Stand-in for the Unity engine: Application, Debug, PlayerPrefs (kept in a file), Resources
+// (loaded from src/Assets/Resources; art and sound come back as blank placeholders), Screen, attributes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+        public static event Action<string> deepLinkActivated;
+        /// The browser's part: the start program and tests may set what opening a URL does.
+        public static Action<string> urlOpener;
+        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "game-data");
+        public static string dataPath => AppContext.BaseDirectory;
+        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+        public static string absoluteURL { get; set; } = "";
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static bool isMobilePlatform => false;
+        public static bool isEditor => false;
+        public static bool isPlaying => true;
+        public static bool isFocused => true;
+        public static bool runInBackground { get; set; }
+        public static int targetFrameRate { get; set; } = -1;
+        public static string version => "1.0";
+        public static string productName => "Game";
+        public static SystemLanguage systemLanguage => SystemLanguage.English;
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static bool quitRequested { get; private set; }
+        public static void Quit() { quitRequested = true; }
+        public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); urlOpener?.Invoke(url); }
+        public static void DeliverDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
+        internal static void RaiseLog(string msg, string stack, LogType type)
+        {
+            logMessageReceived?.Invoke(msg, stack, type);
+            logMessageReceivedThreaded?.Invoke(msg, stack, type);
+        }
+    }
+
+    public static class Debug
+    {
+        public static bool isDebugBuild => true;
+        static void Write(LogType type, object message)
+        {
+            string text = message?.ToString() ?? "Null";
+            Console.WriteLine(type == LogType.Log ? text : $"[{type}] {text}");
+            Application.RaiseLog(text, "", type);
+        }
+        public static void Log(object message) => Write(LogType.Log, message);
+        public static void Log(object message, Object context) => Write(LogType.Log, message);
+        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
+        public static void LogWarning(object message) => Write(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
+        public static void LogError(object message) => Write(LogType.Error, message);
+        public static void LogError(object message, Object context) => Write(LogType.Error, message);
+        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
+        public static void LogException(Exception e) => Write(LogType.Exception, e);
+        public static void LogException(Exception e, Object context) => Write(LogType.Exception, e);
+        public static void Assert(bool condition, object message = null) { if (!condition) Write(LogType.Assert, message ?? "Assertion failed"); }
+        public static void DrawLine(Vector3 a, Vector3 b, Color c = default, float d = 0) { }
+        public static void DrawRay(Vector3 a, Vector3 b, Color c = default, float d = 0) { }
+        public static void Break() { }
+    }
+
+    public class PlayerPrefsException : Exception { public PlayerPrefsException(string m) : base(m) { } }
+
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, object> s_data;
+        static string s_loadedFrom;
+        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+        static Dictionary<string, object> Data
+        {
+            get
+            {
+                if (s_data == null || s_loadedFrom != FilePath)
+                {
+                    s_loadedFrom = FilePath;
+                    s_data = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)) : new Dictionary<string, object>();
+                }
+                return s_data;
+            }
+        }
+        static void Set(string key, object value) { Data[key] = value; Save(); }
+        public static void SetString(string key, string value) => Set(key, value);
+        public static void SetInt(string key, int value) => Set(key, value);
+        public static void SetFloat(string key, float value) => Set(key, value);
+        public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
+        public static int GetInt(string key, int defaultValue = 0) => Data.TryGetValue(key, out var v) && v is long l ? (int)l : v is int i ? i : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0) => Data.TryGetValue(key, out var v) && (v is double || v is float || v is long) ? Convert.ToSingle(v) : defaultValue;
+        public static bool HasKey(string key) => Data.ContainsKey(key);
+        public static void DeleteKey(string key) { Data.Remove(key); Save(); }
+        public static void DeleteAll() { Data.Clear(); Save(); }
+        public static void Save()
+        {
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(FilePath, JsonConvert.SerializeObject(Data, Formatting.Indented));
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        public TextAsset() { }
+        public TextAsset(string text) { this.text = text; }
+        public string text { get; internal set; } = "";
+        public byte[] bytes { get; internal set; } = new byte[0];
+    }
+
+    public class ResourceRequest : AsyncOperation { public Object asset { get; internal set; } }
+
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
+        /// The folder of the game's resources; found from the working folder upward unless the start program sets it.
+        public static string root { get; set; } = FindRoot();
+        static string FindRoot()
+        {
+            for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+            {
+                string p = Path.Combine(d.FullName, "src", "Assets", "Resources");
+                if (Directory.Exists(p)) return p;
+            }
+            return Path.Combine(Directory.GetCurrentDirectory(), "src", "Assets", "Resources");
+        }
+
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static Object Load(string path, Type type)
+        {
+            string key = type.Name + ":" + path;
+            if (s_cache.TryGetValue(key, out var cached) && cached) return cached;
+            Object result = null;
+            string file = Directory.Exists(Path.GetDirectoryName(Path.Combine(root, path)) ?? root)
+                ? Directory.GetFiles(Path.GetDirectoryName(Path.Combine(root, path)), Path.GetFileName(path) + ".*").FirstOrDefault(f => !f.EndsWith(".meta"))
+                : null;
+            if (type == typeof(TextAsset) || (type == typeof(Object) && file != null))
+            {
+                if (file == null) return null;
+                var bytes = File.ReadAllBytes(file);
+                result = new TextAsset { name = Path.GetFileName(path), text = System.Text.Encoding.UTF8.GetString(bytes), bytes = bytes };
+            }
+            else if (type == typeof(GameObject)) result = Prefabs.Get(path);
+            else if (typeof(Component).IsAssignableFrom(type))
+            {
+                var go = Prefabs.Get(path);
+                if (typeof(UnityEngine.UI.Graphic).IsAssignableFrom(type) || type.Namespace != "UnityEngine") go.AddComponent<RectTransform>();
+                result = go.GetComponent(type) ?? go.AddComponent(type);
+            }
+            else if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                result = (Object)Activator.CreateInstance(type);
+                result.name = Path.GetFileName(path);
+            }
+            if (result != null) s_cache[key] = result;
+            return result;
+        }
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string dir = Path.Combine(root, path);
+            if (!Directory.Exists(dir)) return new T[0];
+            return Directory.GetFiles(dir).Where(f => !f.EndsWith(".meta")).Select(f => Load<T>(Path.Combine(path, Path.GetFileNameWithoutExtension(f)))).Where(x => x != null).ToArray();
+        }
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object { var r = new ResourceRequest { asset = Load<T>(path) }; r.Complete(); return r; }
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
+        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
+        public static void UnloadAsset(Object o) { }
+    }
+
+    /// Prefabs: blank placeholder GameObjects that a scene or Resources hands out; kept out of the scene.
+    public static class Prefabs
+    {
+        static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
+        public static GameObject Get(string path)
+        {
+            if (s_prefabs.TryGetValue(path, out var go) && go) return go;
+            go = new GameObject(Path.GetFileName(path));
+            Make(go);
+            return s_prefabs[path] = go;
+        }
+        /// Takes a GameObject out of the scene: it becomes a prefab that Instantiate clones.
+        public static GameObject Make(GameObject go)
+        {
+            go.transform.SetParent(null, false);
+            Scene.s_roots.Remove(go);
+            foreach (var t in go.GetComponentsInChildren<Transform>(true)) t.gameObject.m_isPrefab = true;
+            return go;
+        }
+    }
+
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public static class Screen
+    {
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
+        public static int sleepTimeout { get; set; }
+        public static float dpi => 96;
+        public static bool fullScreen { get; set; }
+        public static FullScreenMode fullScreenMode { get; set; }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+    }
+    public static class SleepTimeout { public const int NeverSleep = -1, SystemSetting = -2; }
+
+    public static class SystemInfo
+    {
+        public static string deviceModel => "PC";
+        public static string operatingSystem => Environment.OSVersion.ToString();
+        public static string deviceUniqueIdentifier => Environment.MachineName;
+        public static string deviceName => Environment.MachineName;
+        public static int systemMemorySize => 24000;
+    }
+
+    public static class RenderSettings
+    {
+        public static Color ambientSkyColor { get; set; }
+        public static Color ambientLight { get; set; }
+        public static float ambientIntensity { get; set; } = 1;
+        public static float reflectionIntensity { get; set; } = 1;
+        public static Material skybox { get; set; }
+    }
+
+    public static class JsonUtility
+    {
+        public static string ToJson(object o) => JsonConvert.SerializeObject(o);
+        public static string ToJson(object o, bool pretty) => JsonConvert.SerializeObject(o, pretty ? Formatting.Indented : Formatting.None);
+        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json);
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class MinAttribute : Attribute { public MinAttribute(float m) { } }
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public class ContextMenu : Attribute { public ContextMenu(string name) { } }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
+    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public class ExecuteAlways : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
+    [AttributeUsage(AttributeTargets.Method)] public class RuntimeInitializeOnLoadMethodAttribute : Attribute { public RuntimeInitializeOnLoadMethodAttribute() { } public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType t) { } }
+    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => Activator.CreateInstance<T>();
+    }
+}
+
+namespace UnityEngine.Profiling
+{
+    public static class Profiler
+    {
+        public static long GetRuntimeMemorySizeLong(UnityEngine.Object o) => 0;
+        public static long GetTotalAllocatedMemoryLong() => GC.GetTotalMemory(false);
+        public static long GetTotalReservedMemoryLong() => GC.GetTotalMemory(false);
+        public static long GetMonoUsedSizeLong() => GC.GetTotalMemory(false);
+        public static long GetMonoHeapSizeLong() => GC.GetTotalMemory(false);
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene { public string name => "Main"; public int buildIndex => 0; public bool isLoaded => true; }
+    public enum LoadSceneMode { Single, Additive }
+    public static class SceneManager
+    {
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static Scene GetActiveScene() => new Scene();
+        public static int sceneCountInBuildSettings => 1;
+        public static void LoadScene(int index) { }
+        public static void LoadScene(string name) { }
+        public static AsyncOperation LoadSceneAsync(int index) { var op = new AsyncOperation(); op.Complete(); return op; }
+        public static AsyncOperation LoadSceneAsync(string name) { var op = new AsyncOperation(); op.Complete(); return op; }
+    }
+}
+
+namespace JetBrains.Annotations
+{
+    [AttributeUsage(AttributeTargets.All)] public sealed class CanBeNullAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.All)] public sealed class NotNullAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.All)] public sealed class UsedImplicitlyAttribute : Attribute { }
+}
