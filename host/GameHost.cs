@@ -28,7 +28,7 @@ public class GameHost : IDisposable
             m_signInServer = Servers.SignInStandIn.Start(0);
         }
         UnityEngine.Scene.Clear();
-        GameScene.Build(m_signInServer?.Url);
+        UnityEngine.Scene.Load(() => GameScene.Build(m_signInServer?.Url));
         MidiPlugin.Instance.ConnectDevice("MIDI keyboard");
         Frame();
     }

@@ -51,7 +51,7 @@ public class JSettings : MonoBehaviour
     public void back_button_pressed()
     {
         LeftPanel.m_callback_was_called = true;
-        LevelManager.switch_to_Panels(PanelEnum.Select_SubPlayer.ToString());
+        LevelManager.switch_to_Panels(PanelEnum.Character_Select.ToString());
     }
 
     void Update()

@@ -2802,6 +2802,12 @@ public class car : MonoBehaviour
             comment = 5;
             handle_missiles(UtcNow);
 
+            // The count-in ends at the time calculate_metronome_end_time gave, and the level starts.
+            if (m_game_stage == GameStage.PlayMetronome && UtcNow >= m_metronome_stage_end_time)
+            {
+                metronome_stage_finish_start_game();
+            }
+
             comment = 6;
 
             // While waiting for the start key, missiles still move but notes and MIDI events are
@@ -4763,6 +4769,13 @@ public class car : MonoBehaviour
         }
 
         return metronome_stage_end_time;
+    }
+
+    // The Train button: the level is played in training mode, which waits on a missed note.
+    public void train_button_pressed()
+    {
+        m_is_train_mode = true;
+        set_game_stage_started_play_metronome();
     }
 
     public void metronome_stage_finish_start_game()

@@ -331,8 +331,12 @@ namespace UnityEngine
         public static void Load(Action build)
         {
             s_loading = true;
-            try { build(); }
-            finally { s_loading = false; }
+            try
+            {
+                build();
+                foreach (var (c, leaveNull) in s_toFill) Fill(c, leaveNull);
+            }
+            finally { s_loading = false; s_toFill.Clear(); }
             foreach (var go in AllObjects(false).Where(g => g.activeInHierarchy).ToArray())
                 foreach (var c in go.m_components.ToArray()) if (!c.m_destroyed && go.activeInHierarchy) Awaken(c);
         }
@@ -344,10 +348,78 @@ namespace UnityEngine
             foreach (var part in path.Split('/'))
             {
                 var next = t == null ? s_roots.FirstOrDefault(r => r.name == part)?.transform : t.Find(part);
-                if (next == null) { next = new GameObject(part).transform; if (t != null) next.SetParent(t, false); }
+                if (next == null) { next = NewChild(part, t).transform; }
                 t = next;
             }
             return t.gameObject;
+        }
+
+        /// A new child object; under a UI object (RectTransform) it is a UI object too, as the editor makes it.
+        static GameObject NewChild(string name, Transform parent)
+        {
+            var go = parent is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        /// Adds a component at a scene path, its serialized references filled as a saved scene holds them.
+        public static T Add<T>(string path, params string[] leaveNull) where T : Component
+        {
+            var go = Path(path);
+            var c = go.GetComponent<T>() ?? go.AddComponent<T>();
+            if (s_loading) s_toFill.Add((c, leaveNull)); else Fill(c, leaveNull);
+            return c;
+        }
+        static readonly List<(Component, string[])> s_toFill = new List<(Component, string[])>();
+
+        /// A serialized reference the scene would set and nobody set gets a blank placeholder of its type:
+        /// a child object named after the field (a prefab, kept out of the scene, when the name says so).
+        /// During a scene load this runs once the whole scene is built. A serialized list or array is never null.
+        public static void Fill(Component c, params string[] leaveNull)
+        {
+            for (var t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsInitOnly || leaveNull.Contains(f.Name)) continue;
+                    if (f.GetValue(c) == null && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) && IsSerializable(f.FieldType))
+                    { f.SetValue(c, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType)); continue; }
+                    if (!typeof(Object).IsAssignableFrom(f.FieldType) || f.GetValue(c) is Object o && o) continue;
+                    var v = Placeholder(f.FieldType, f.Name, c.transform);
+                    if (v != null) f.SetValue(c, v);
+                }
+        }
+
+        static bool IsSerializable(Type t)
+        {
+            var e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+            return e.IsPrimitive || e.IsEnum || e == typeof(string) || typeof(Object).IsAssignableFrom(e) || e.IsDefined(typeof(SerializableAttribute), false);
+        }
+
+        static readonly Dictionary<Type, Type> s_concrete = new Dictionary<Type, Type>
+        {
+            { typeof(Renderer), typeof(MeshRenderer) }, { typeof(Collider), typeof(BoxCollider) }, { typeof(Behaviour), typeof(MonoBehaviour) },
+        };
+
+        static Object Placeholder(Type type, string name, Transform parent)
+        {
+            if (type == typeof(Object) || type.Assembly.GetName().Name == "Game") return null; // the game's own scripts: the scene wires them
+            if (s_concrete.TryGetValue(type, out var concrete)) type = concrete;
+            if (type.IsAbstract) type = type.Assembly.GetTypes().FirstOrDefault(x => type.IsAssignableFrom(x) && !x.IsAbstract);
+            if (type == null) return null;
+            if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+            {
+                var asset = (Object)Activator.CreateInstance(type);
+                asset.name = name;
+                return asset;
+            }
+            bool ui = type.Namespace != null && (type.Namespace.StartsWith("UnityEngine.UI") || type.Namespace == "TMPro") || type == typeof(RectTransform);
+            bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            var go = ui ? new GameObject(name, typeof(RectTransform)) : NewChild(name, prefab ? null : parent);
+            if (prefab) Prefabs.Make(go);
+            else go.transform.SetParent(parent, false);
+            if (type == typeof(GameObject)) return go;
+            if (type == typeof(Transform) || type == typeof(RectTransform)) return go.transform;
+            return go.AddComponent(type);
         }
 
         /// Unloads every object (a new scene, or between tests).

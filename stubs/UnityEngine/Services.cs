@@ -19,8 +19,6 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action<string> deepLinkActivated;
-        /// The browser's part: the start program and tests may set what opening a URL does.
-        public static Action<string> urlOpener;
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "game-data");
         public static string dataPath => AppContext.BaseDirectory;
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
@@ -38,8 +36,21 @@ namespace UnityEngine
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static bool quitRequested { get; private set; }
         public static void Quit() { quitRequested = true; }
-        public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); urlOpener?.Invoke(url); }
-        public static void DeliverDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
+        /// The browser's part: a page on this machine is fetched, and a redirect to the app's own scheme
+        /// comes back as a deep link (deepLinkActivated, on the main thread). Other pages are only logged.
+        public static void OpenURL(string url)
+        {
+            Debug.Log("OpenURL: " + url);
+            var uri = new Uri(url);
+            if (!uri.IsLoopback) return;
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                using var client = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false });
+                var location = (await client.GetAsync(uri)).Headers.Location;
+                if (location != null && location.IsAbsoluteUri && !location.Scheme.StartsWith("http"))
+                    PlayerLoop.Post(() => { absoluteURL = location.OriginalString; deepLinkActivated?.Invoke(absoluteURL); });
+            });
+        }
         internal static void RaiseLog(string msg, string stack, LogType type)
         {
             logMessageReceived?.Invoke(msg, stack, type);

@@ -214,5 +214,5 @@ public enum PanelEnum
 {
     BuyFullVersionPC,
     PurchaseCompleted,
-    Select_SubPlayer
+    Character_Select
 }

@@ -92,6 +92,13 @@ namespace Assets.Code
             GameDataManager.LoadGameDataJson_ProductSession();
         }
 
+        // The alpha and color animation jobs are driven from here, once a frame, on every screen.
+        private void Update()
+        {
+            JAnimateAlphaJob.update_objects_alpha_values(DateTime.UtcNow);
+            JAnimateColorJob.update_objects_color_values(DateTime.UtcNow);
+        }
+
 
         // Start is called before the first frame update
         public void Start()
