@@ -2,6 +2,8 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
+using Assets.Code;
 using System.Text;
 using jp.kshoji.unity.midi.win32;
 using TMPro;
@@ -27,10 +29,41 @@ public class GameHost : IDisposable
             m_gameServer = Servers.GameServerStandIn.Start();
             m_signInServer = Servers.SignInStandIn.Start(0);
         }
-        UnityEngine.Scene.Clear();
-        UnityEngine.Scene.Load(() => GameScene.Build(m_signInServer?.Url));
+        try
+        {
+            UnityEngine.Scene.Clear();
+            FreshStatics();
+            UnityEngine.Scene.Load(() => GameScene.Build(m_signInServer?.Url));
+        }
+        catch { Dispose(); throw; }
         MidiPlugin.Instance.ConnectDevice("MIDI keyboard");
         Frame();
+    }
+
+    /// Each start is a new process: the game's static state begins afresh, also when tests start it again.
+    static void FreshStatics()
+    {
+        var types = typeof(LevelManager).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters).ToList();
+        foreach (var t in types)
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+        // a static initializer may read another type's statics: run again those that failed until all have run
+        var pending = types.Where(t => t.TypeInitializer != null).ToList();
+        for (int left = -1; pending.Count > 0 && pending.Count != left;)
+        {
+            left = pending.Count;
+            pending = pending.Where(t => { try { Rerun(t.TypeInitializer)(); return false; } catch (Exception) { return true; } }).ToList();
+        }
+    }
+
+    // a type initializer called as a plain method (reflection's Invoke does not run it twice)
+    static Action Rerun(ConstructorInfo cctor)
+    {
+        var dm = new System.Reflection.Emit.DynamicMethod("rerun", null, Type.EmptyTypes, cctor.Module, true);
+        var il = dm.GetILGenerator();
+        il.Emit(System.Reflection.Emit.OpCodes.Call, cctor);
+        il.Emit(System.Reflection.Emit.OpCodes.Ret);
+        return (Action)dm.CreateDelegate(typeof(Action));
     }
 
     public void StopGameServer() { m_gameServer?.Stop(); m_gameServer = null; }
@@ -59,7 +92,7 @@ public class GameHost : IDisposable
         switch (parts[0])
         {
             case "click":
-                var go = GameObject.Find(arg);
+                var go = arg.Contains("/#") ? NthChild(arg) : GameObject.Find(arg);
                 if (go == null) return "no active object " + arg;
                 ExecuteEvents.Click(go);
                 break;
@@ -98,6 +131,15 @@ public class GameHost : IDisposable
         return "";
     }
 
+    /// "parent/#n": the n-th active child of parent (clones of one prefab share a name).
+    static GameObject NthChild(string arg)
+    {
+        int i = arg.LastIndexOf("/#");
+        var parent = GameObject.Find(arg.Substring(0, i));
+        return parent == null || !int.TryParse(arg.Substring(i + 2), out int n) ? null
+            : parent.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ElementAtOrDefault(n - 1)?.gameObject;
+    }
+
     /// The screen as text: every active object, indented by depth, with what it shows.
     public static string Screen()
     {
@@ -116,6 +158,7 @@ public class GameHost : IDisposable
                     case Toggle tg: line.Append(tg.isOn ? " [on]" : " [off]"); break;
                     case Slider sl: line.Append($" [slider {sl.value}]"); break;
                     case Button b when !b.interactable: line.Append(" [disabled]"); break;
+                    case Image img when img.sprite != null: line.Append($" [{img.sprite.name}]"); break;
                 }
             }
             sb.AppendLine(line.ToString());

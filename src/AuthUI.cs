@@ -63,8 +63,8 @@ public class AuthUI : MonoBehaviour
     
     private void OnAuthenticationError(string errorMessage)
     {
-        statusText.text = "Error: " + errorMessage;
         UpdateUI(false);
+        statusText.text = "Error: " + errorMessage;
     }
     
     private void UpdateUI(bool isAuthenticated)

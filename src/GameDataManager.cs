@@ -123,7 +123,7 @@ static public partial class GameDataManager
 		{
 			// The new subPlayer is added but active_subPlayer is left untouched and nothing is
 			// saved here.
-			var new_subPlayer = new SubPlayer();
+			var new_subPlayer = new SubPlayer { sub_player_index = 0 };
 			m_product_game_data.subPlayers.Add(new_subPlayer);
 			return new_subPlayer;
 		}
@@ -172,6 +172,7 @@ static public partial class GameDataManager
 		// make sure character is shown correctly
 
 		SubPlayer subPlayer = m_product_game_data.subPlayers[new_subPlayer_index];
+		if (subPlayer.active_character_index < 0) return ret;     // a new subPlayer: its character is chosen right after (CharacterListScript.slot_was_clicked)
 
 		PlayerCharacters.CharacterData pc = PlayerCharactersSet.m_player_characters[subPlayer.active_character_index];
 		PlayerCharacters.Instance.update_buttons_image_with_active_character_sprite(pc);

@@ -232,6 +232,8 @@ namespace UnityEngine
                 foreach (var c in m.m_coroutines.ToArray()) c.Step();
             }
             foreach (var m in all) if (Live(m) && m.m_startCalled) m.CallMessage("LateUpdate", null);
+            GUI.drawn.Clear();
+            foreach (var m in all) if (Live(m) && m.m_startCalled) m.CallMessage("OnGUI", null);
             Scene.ProcessDestroys();
         }
     }

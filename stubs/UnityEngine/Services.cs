@@ -97,7 +97,7 @@ namespace UnityEngine
                 if (s_data == null || s_loadedFrom != FilePath)
                 {
                     s_loadedFrom = FilePath;
-                    s_data = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)) : new Dictionary<string, object>();
+                    s_data = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) : new Dictionary<string, object>();
                 }
                 return s_data;
             }

@@ -124,14 +124,16 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
         public static int depth { get; set; }
-        public static bool Button(Rect r, string text) => false;
-        public static bool Button(Rect r, string text, GUIStyle s) => false;
-        public static string TextArea(Rect r, string text) => text;
-        public static string TextArea(Rect r, string text, GUIStyle s) => text;
-        public static void Label(Rect r, string text) { }
-        public static void Label(Rect r, string text, GUIStyle s) { }
-        public static void Box(Rect r, string text) { }
-        public static void Box(Rect r, string text, GUIStyle s) { }
+        /// The texts OnGUI drew in the last frame, in order (nothing is drawn): what the immediate-mode GUI shows.
+        public static readonly List<string> drawn = new List<string>();
+        public static bool Button(Rect r, string text) { drawn.Add(text); return false; }
+        public static bool Button(Rect r, string text, GUIStyle s) => Button(r, text);
+        public static string TextArea(Rect r, string text) { drawn.Add(text); return text; }
+        public static string TextArea(Rect r, string text, GUIStyle s) => TextArea(r, text);
+        public static void Label(Rect r, string text) => drawn.Add(text);
+        public static void Label(Rect r, string text, GUIStyle s) => drawn.Add(text);
+        public static void Box(Rect r, string text) => drawn.Add(text);
+        public static void Box(Rect r, string text, GUIStyle s) => drawn.Add(text);
     }
     public static class GUILayout
     {
@@ -141,8 +143,8 @@ namespace UnityEngine
         public static Vector2 BeginScrollView(Vector2 p, params GUILayoutOption[] o) => p;
         public static Vector2 BeginScrollView(Vector2 p, GUIStyle s, params GUILayoutOption[] o) => p;
         public static void EndScrollView() { }
-        public static void Label(string text, params GUILayoutOption[] o) { }
-        public static void Label(string text, GUIStyle s, params GUILayoutOption[] o) { }
+        public static void Label(string text, params GUILayoutOption[] o) => GUI.drawn.Add(text);
+        public static void Label(string text, GUIStyle s, params GUILayoutOption[] o) => GUI.drawn.Add(text);
         public static bool Button(string text, params GUILayoutOption[] o) => false;
         public static GUILayoutOption Width(float w) => new GUILayoutOption();
         public static GUILayoutOption Height(float h) => new GUILayoutOption();
@@ -221,11 +223,18 @@ namespace UnityEngine.EventSystems
         public static void Click(GameObject go)
         {
             var data = new PointerEventData(EventSystem.current) { pointerPress = go, pointerEnter = go, pointerCurrentRaycast = new RaycastResult { gameObject = go } };
-            foreach (var h in go.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(data);
-            foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
-            foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
-            foreach (var h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
-            foreach (var h in go.GetComponents<IPointerExitHandler>()) h.OnPointerExit(data);
+            foreach (var h in go.GetComponents<IPointerEnterHandler>()) Execute(() => h.OnPointerEnter(data));
+            foreach (var h in go.GetComponents<IPointerDownHandler>()) Execute(() => h.OnPointerDown(data));
+            foreach (var h in go.GetComponents<IPointerUpHandler>()) Execute(() => h.OnPointerUp(data));
+            foreach (var h in go.GetComponents<IPointerClickHandler>()) Execute(() => h.OnPointerClick(data));
+            foreach (var h in go.GetComponents<IPointerExitHandler>()) Execute(() => h.OnPointerExit(data));
+        }
+
+        // as Unity's event system: a handler's exception is logged and the input goes on
+        static void Execute(Action handler)
+        {
+            try { handler(); }
+            catch (Exception e) { Debug.LogException(e); }
         }
     }
 }

@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using Assets.Code;
+using UnityEngine;
+using Xunit;
+using static TestGame;
+
+/// Sign-in through the sign-in stand-in: AuthManager's code + PKCE flow from AuthUI's button, cloud
+/// progress through AuthBasedPlayerWebServices, tokens kept over a restart, a forged redirect refused.
+public class SignInTests
+{
+    const string Auth = "Panels/Settings/Auth";
+
+    static string Status() => Text(Auth + "/statusText");
+
+    /// The settings panel with AuthUI, opened as Character_Select's settings button opens it.
+    static GameHost OpenSettings(string data)
+    {
+        var host = new GameHost(data);
+        LevelManager.switch_to_Panels("Settings");
+        host.Frame();
+        return host;
+    }
+
+    static void SignIn(GameHost host)
+    {
+        Assert.Equal("", host.Command($"click {Auth}/Unauthenticated/Button_SignIn"));
+        WaitFor(host, () => GameObject.Find(Auth + "/Authenticated") != null);
+        Assert.Equal("Signed in as Player: " + Servers.SignInStandIn.UserId, Status());
+    }
+
+    [Fact]
+    public void Signed_in_player_saves_a_levels_progress_and_reads_it_back()
+    {
+        InDataFolder(data =>
+        {
+            using var host = OpenSettings(data);
+            Assert.Equal("Not signed in", Status());
+            SignIn(host);
+
+            bool? saved = null;
+            AuthBasedPlayerWebServices.Instance.SaveProgress("1001", 870, 3, ok => saved = ok);
+            WaitFor(host, () => saved != null);
+            Assert.True(saved);
+
+            List<PlayerProgressItem> progress = null;
+            AuthBasedPlayerWebServices.Instance.GetProgress(p => progress = p);
+            WaitFor(host, () => progress != null);
+            var item = Assert.Single(progress);
+            Assert.Equal(("1001", 870, 3, "Completed"), (item.levelId, item.score, item.stars, item.completionStatus));
+        });
+    }
+
+    [Fact]
+    public void A_restart_keeps_the_session_and_sign_out_ends_it()
+    {
+        InDataFolder(data =>
+        {
+            using (var host = OpenSettings(data)) SignIn(host);
+
+            using (var host = OpenSettings(data))
+            {
+                Assert.True(AuthManager.Instance.IsAuthenticated());
+                Assert.Equal("Signed in as Player: " + Servers.SignInStandIn.UserId, Status());
+                Assert.Equal("", host.Command($"click {Auth}/Authenticated/Button_SignOut"));
+                Assert.Equal("Not signed in", Status());
+                Assert.NotNull(GameObject.Find(Auth + "/Unauthenticated/Button_SignIn"));
+            }
+
+            using (var host = OpenSettings(data))
+            {
+                Assert.False(AuthManager.Instance.IsAuthenticated());
+                Assert.Equal("Not signed in", Status());
+            }
+        });
+    }
+
+    [Fact]
+    public void A_redirect_with_another_state_is_refused()
+    {
+        InDataFolder(data =>
+        {
+            using var host = OpenSettings(data);
+            var errors = new List<string>();
+            AuthManager.Instance.OnAuthenticationError += errors.Add;
+
+            // A redirect nobody asked for: no sign-in is pending.
+            string url = $"{SignInUrl()}/connect/authorize?client_id=x&redirect_uri=pianopatrol%3A%2F%2Fauth&response_type=code&state=forged&code_challenge=abc&code_challenge_method=S256";
+            Application.OpenURL(url);
+            WaitFor(host, () => errors.Count == 1);
+            Assert.Equal(new[] { "Invalid state parameter in redirect" }, errors);
+            Assert.Equal("Error: Invalid state parameter in redirect", Status());
+
+            // While a sign-in is pending, a redirect with another state is refused and the real one still signs in.
+            host.Command($"click {Auth}/Unauthenticated/Button_SignIn");
+            Application.OpenURL(url);
+            WaitFor(host, () => errors.Count == 2 && AuthManager.Instance.IsAuthenticated());
+            Assert.Equal(new[] { "Invalid state parameter in redirect", "Invalid state parameter in redirect" }, errors);
+            Assert.True(AuthManager.Instance.IsAuthenticated());
+        });
+    }
+
+    static string SignInUrl()
+    {
+        var field = typeof(AuthManager).GetField("authServerUrl", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        return (string)field.GetValue(AuthManager.Instance);
+    }
+}
