@@ -108,9 +108,9 @@ public class GameHost : IDisposable
                 break;
             case "key":
                 var k = arg.Split(' ');
-                var key = Keyboard.current.Key(k[0]);
-                if (k.Length > 1) key.Set(k[1] == "down");
-                else { key.Set(true); Frame(); Frame(); key.Set(false); }
+                var keys = k[0].Split('+').Select(Keyboard.current.Key).ToArray();     // "escape+digit0": pressed together
+                if (k.Length > 1) foreach (var key in keys) key.Set(k[1] == "down");
+                else { foreach (var key in keys) key.Set(true); Frame(); Frame(); foreach (var key in keys) key.Set(false); }
                 break;
             case "note":
                 var n = arg.Split(' ');
@@ -165,6 +165,7 @@ public class GameHost : IDisposable
             foreach (Transform ch in t) Walk(ch, depth + 1);
         }
         foreach (var root in UnityEngine.Scene.AllObjects(false).Where(g => g.transform.parent == null).ToArray()) Walk(root.transform, 0);
+        foreach (var drawn in GUI.drawn) sb.AppendLine($"GUI \"{drawn.Replace("\n", "\\n")}\"");   // what OnGUI drew last frame (the on-screen log)
         return sb.ToString();
     }
 

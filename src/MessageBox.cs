@@ -149,6 +149,7 @@ public class MessageBox : MonoBehaviour
     //disable all images
     Instance.show_image(null);
     Instance.m_text2.gameObject.SetActive(false);
+    Instance.m_body.gameObject.SetActive(true);
 
     Instance.m_title.text        = title;
     Instance.m_body.text         = text;
@@ -370,6 +371,7 @@ public class MessageBox : MonoBehaviour
     //disable images
     Instance.show_image(null);
     Instance.m_text2.gameObject.SetActive(false);
+    Instance.m_body.gameObject.SetActive(true);
   }
 
   /// <summary>

@@ -4831,8 +4831,8 @@ public class car : MonoBehaviour
 
     public static bool setActive_AutoPlay_or_I_Play(bool is_switching_to_autoplay)
     {
-        GameObject btn_I_play = GameObject.Find("MainGame/Canvas/Stop_Panel/Button_I_Play");
-        GameObject btn_auto_play = GameObject.Find("MainGame/Canvas/Stop_Panel/Button_AutoPlay");
+        GameObject btn_I_play = GuiManager.get_main_game_panel("Stop_Panel")?.transform.Find("Button_I_Play")?.gameObject;
+        GameObject btn_auto_play = GuiManager.get_main_game_panel("Stop_Panel")?.transform.Find("Button_AutoPlay")?.gameObject;
         if (btn_I_play == null || btn_auto_play == null)
         {
             Assets.Code.JLogger.Instance.JDebug_Error("didnt find buttons I_Play or AutoPlay", null, Assets.Code.JLogger.WarningLevel.L3_Important);

@@ -112,4 +112,92 @@ public class MenuTests
             Assert.False(On(0, "Frame_Focus"));
         });
     }
+
+    [Fact]
+    public void Without_a_MIDI_keyboard_a_level_asks_for_one_and_each_button_leads_on_its_own_way()
+    {
+        InFreshGame((host, data) =>
+        {
+            const string Box = "AlertCanvas/MessageBox/";
+            host.Command("click Panels/Products/Button_Next");
+            host.Command($"click {Characters}/#3");
+            jp.kshoji.unity.midi.win32.MidiPlugin.Instance.DisconnectDevice();
+            host.Frame();
+            var opened = new System.Collections.Generic.List<string>();
+            Application.LogCallback collect = (m, _, _) => { if (m.StartsWith("OpenURL: ")) opened.Add(m); };
+            Application.logMessageReceived += collect;
+            try
+            {
+                host.Command("click LevelMap/Map/Biome_1/LevelButton_1");
+                Assert.Equal("Connect Your Piano Keyboard", Text(Box + "m_title"));
+                Assert.Equal("Get a Piano Patrol Keyboard", Text(Box + "Button1/Text_OK"));
+                Assert.Null(GameObject.Find(Box + "Button_OK"));
+                host.Command("click " + Box + "Button1");                       // the keyboard shop, nothing more
+                Assert.Equal(new[] { "OpenURL: https://www.store.example/pages/buy-a-keyboard" }, opened);
+                Assert.Null(GameObject.Find("AlertCanvas/MessageBox"));
+                Assert.Null(GameObject.Find("LevelMap/NewCourse"));
+            }
+            finally { Application.logMessageReceived -= collect; }
+
+            host.Command("click LevelMap/Map/Biome_1/LevelButton_1");
+            Assert.Equal("Use Computer Keyboard", Text(Box + "Button2/Text_OK"));
+            host.Command("click " + Box + "Button2");                           // the computer keyboard's key map, then on to the level
+            Assert.Equal("Playing With Your Computer Keyboard", Text(Box + "m_title"));
+            Assert.NotNull(GameObject.Find(Box + "PC_Keyboard_Image"));
+            Assert.Null(GameObject.Find(Box + "m_body"));
+            host.Command("click " + Box + "Button_OK");
+            Assert.Equal("COURSE - 1", Text("LevelMap/NewCourse/m_course_number"));
+            Assert.Empty(opened.Skip(1));
+            host.Command("click LevelMap/Map/Biome_1/LevelButton_17");           // a later box shows its text again
+            Assert.StartsWith("Only the first 16 levels", Text(Box + "m_body"));
+        });
+    }
+
+    [Fact]
+    public void A_paged_message_goes_back_and_forth_and_its_last_page_calls_done()
+    {
+        InFreshGame((host, data) =>
+        {
+            const string Box = "AlertCanvas/MessageBox/";
+            int done = -1;
+            MessageBox.store_sequence_of_messages(new[] { "One", "Two", "Three" }, new[] { "a", "b", "c" }, p => done = p, 7);
+            MessageBox.Show_sequence_of_messages();
+            host.Frame();
+            Assert.Equal("One  - 1/3", Text(Box + "m_title"));
+            Assert.Equal("Next", Text(Box + "Button_Play/Text_OK"));
+            host.Command("click " + Box + "Button_Play");
+            Assert.Equal("Two  - 2/3", Text(Box + "m_title"));
+            Assert.Equal("b", Text(Box + "m_body"));
+            host.Command("click " + Box + "Button1");                           // Prev
+            Assert.Equal("One  - 1/3", Text(Box + "m_title"));
+            host.Command("click " + Box + "Button_Play");
+            host.Command("click " + Box + "Button2");
+            Assert.Equal("Three  - 3/3", Text(Box + "m_title"));
+            Assert.Equal("Done", Text(Box + "Button2/Text_OK"));
+            Assert.Equal(-1, done);
+            host.Command("click " + Box + "Button2");
+            Assert.Equal(7, done);
+            Assert.Null(GameObject.Find("AlertCanvas/MessageBox"));
+        });
+    }
+
+    [Fact]
+    public void Pointing_at_a_map_level_shows_its_number_title_and_description_after_a_moment()
+    {
+        InFreshGame((host, data) =>
+        {
+            host.Command("click Panels/Products/Button_Next");
+            host.Command($"click {Characters}/#3");
+            var pointer = GameObject.Find("LevelMap/Map/Biome_1/LevelButton_2").GetComponents<UnityEngine.EventSystems.EventTrigger>();   // one for enter, one for exit
+            var level = GameDataManager.m_all_levels[1];
+            foreach (var t in pointer) t.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(null));
+            host.Frame();
+            Assert.Null(GameObject.Find("AlertCanvas/Tooltip_White"));        // not before 0.6 seconds
+            Assert.True(WaitFor(host, () => GameObject.Find("AlertCanvas/Tooltip_White") != null, 2), "no tooltip");
+            Assert.Equal(GameDataManager.make_string_in_user_note_naming("2 - " + level.Title), Text("AlertCanvas/Tooltip_White/m_title"));
+            Assert.Equal(GameDataManager.make_string_in_user_note_naming(level.Description), Text("AlertCanvas/Tooltip_White/m_body"));
+            foreach (var t in pointer) t.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(null));
+            Assert.Null(GameObject.Find("AlertCanvas/Tooltip_White"));
+        });
+    }
 }

@@ -105,6 +105,45 @@ public class SettingsTests
     });
 
     [Fact]
+    public void Drawer_options_change_the_labels_staff_and_tips_of_the_built_level() => InFreshGame((host, _) =>
+    {
+        CloseAnnouncement(host);
+        foreach (var path in new[] { "Panels/Title/Button_Start", "Panels/Products/Button_Next", "Panels/Character_List/m_character_slots_content/#3", "LevelMap/Map/Biome_1/LevelButton_1", "LevelMap/NewCourse/Button_Continue" })
+            host.Command("click " + path);
+        Assert.True(WaitFor(host, () => GameObject.Find("MainGame/Canvas/Play_Options/Btn_Play_Unlocked") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
+        const string drawer = "MainGame/Canvas/Buttons_panel/", key = "MainGame/Car/Piano/Keys/C0/key/0";
+        var labels = create_buildings.Instance.m_grand_staff_notes_data.Select(n => GameDataManager.get_gameobject_according_to_naming(n.text_CDE, n.text_DoReMi)).Where(t => t != null).ToList();
+        Assert.NotEmpty(labels);
+        string cde = GameDataManager.get_user_note_naming() == NoteNaming.DoReMi ? "Do" : "C";
+        Assert.Equal(cde, Text(key));
+
+        // Piano + sheet → no text → sheet only → piano only.
+        foreach (var (label, onNotes, onKeys) in new[] { ("NO TEXT", false, false), ("Sheet", true, false), ("Piano", false, true) })
+        {
+            host.Command("click " + drawer + "Button_ShowNotes");
+            Assert.Equal(label, Text(drawer + "Button_ShowNotes/Text"));
+            Assert.All(labels, t => Assert.Equal(onNotes, t.activeSelf));
+            Assert.Equal(onKeys ? cde : null, Text(key));
+        }
+        host.Command("click " + drawer + "Button_CDE_DoReMi");
+        Assert.Equal(cde == "C" ? "Do" : "C", Text(key));
+
+        // Clef hidden (the staff lines stay), then staff and clef hidden.
+        var staff = create_buildings.Instance.m_gameObjects_of_staff_cleff_time_key_signature;
+        Assert.Contains(staff, g => g.name.StartsWith("Staff"));
+        host.Command("click " + drawer + "Button_ShowStaff");
+        Assert.All(staff, g => Assert.Equal(g.name.Contains("Staff"), g.activeSelf));
+        host.Command("click " + drawer + "Button_ShowStaff");
+        Assert.All(staff, g => Assert.False(g.activeSelf));
+
+        // Thumb-under tips → finger numbers.
+        host.Command("click " + drawer + "Button_ShowTips");
+        Assert.Equal("Finger", Text(drawer + "Button_ShowTips/Text"));
+        Assert.True(create_buildings.m_inferred_finger_numbers_parent.activeSelf);
+        Assert.False(create_buildings.m_ThumbUnder_tips_parent.activeSelf);
+    });
+
+    [Fact]
     public void Next_camera_preset_cycles_the_presets_of_the_level_kind_and_is_kept_for_the_profile() => InFreshGame((host, data) =>
     {
         int[] oneFloor = Enumerable.Range(0, GamePreset.Presets.Length).Where(i => !GamePreset.Presets[i].is_for_two_floors).ToArray();
