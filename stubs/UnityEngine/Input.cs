@@ -11,24 +11,12 @@ namespace UnityEngine
         Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         UpArrow = 273, DownArrow, RightArrow, LeftArrow, Home = 278, End = 279, LeftShift = 304, LeftControl = 306, Mouse0 = 323 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public struct Touch { public Vector2 position; public Vector2 deltaPosition; public TouchPhase phase; public int fingerId; }
 
     public static class Input
     {
         internal static void BeginFrame() { Keyboard.current.BeginFrame(); Mouse.current.BeginFrame(); }
         static KeyControl K(KeyCode k) => Keyboard.current.Key(k.ToString());
         public static bool GetKey(KeyCode k) => K(k).isPressed;
-        public static bool GetKeyDown(KeyCode k) => K(k).wasPressedThisFrame;
-        public static bool GetKeyUp(KeyCode k) => K(k).wasReleasedThisFrame;
-        public static bool GetMouseButton(int b) => Mouse.current.leftButton.isPressed;
-        public static bool GetMouseButtonDown(int b) => Mouse.current.leftButton.wasPressedThisFrame;
-        public static bool GetMouseButtonUp(int b) => Mouse.current.leftButton.wasReleasedThisFrame;
-        public static Vector3 mousePosition => Mouse.current.position.ReadValue();
-        public static Vector2 mouseScrollDelta => Mouse.current.scroll.ReadValue();
-        public static bool anyKeyDown => Keyboard.current.anyKey.wasPressedThisFrame;
-        public static int touchCount => 0;
-        public static Touch GetTouch(int i) => default;
         public static float GetAxis(string name)
         {
             switch (name)
@@ -50,7 +38,6 @@ namespace UnityEngine.InputSystem.Controls
         bool m_down, m_pressedEvent, m_releasedEvent, m_pressedThisFrame, m_releasedThisFrame;
         public bool isPressed => m_down;
         public bool wasPressedThisFrame => m_pressedThisFrame;
-        public bool wasReleasedThisFrame => m_releasedThisFrame;
         public float ReadValue() => m_down ? 1 : 0;
         /// A user's press or release; seen by the game on the next frame.
         public void Set(bool down) { if (down && !m_down) m_pressedEvent = true; if (!down && m_down) m_releasedEvent = true; m_down = down; }
@@ -87,7 +74,6 @@ namespace UnityEngine.InputSystem
             return n;
         }
         internal void BeginFrame() { foreach (var k in m_keys.Values) k.BeginFrame(); }
-        public KeyControl anyKey => Key("anyKey");
         public KeyControl aKey => Key("a"); public KeyControl dKey => Key("d"); public KeyControl fKey => Key("f");
         public KeyControl lKey => Key("l"); public KeyControl mKey => Key("m"); public KeyControl nKey => Key("n");
         public KeyControl pKey => Key("p"); public KeyControl sKey => Key("s"); public KeyControl tKey => Key("t");
@@ -96,7 +82,6 @@ namespace UnityEngine.InputSystem
         public KeyControl escapeKey => Key("escape"); public KeyControl endKey => Key("end"); public KeyControl homeKey => Key("home");
         public KeyControl upArrowKey => Key("upArrow"); public KeyControl downArrowKey => Key("downArrow");
         public KeyControl leftArrowKey => Key("leftArrow"); public KeyControl rightArrowKey => Key("rightArrow");
-        public KeyControl spaceKey => Key("space"); public KeyControl enterKey => Key("enter");
     }
     public class Mouse : InputDevice
     {
@@ -105,7 +90,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl rightButton { get; } = new ButtonControl { name = "rightButton" };
         public Vector2Control position { get; } = new Vector2Control();
         public Vector2Control scroll { get; } = new Vector2Control();
-        public Vector2Control delta { get; } = new Vector2Control();
         internal void BeginFrame() { leftButton.BeginFrame(); rightButton.BeginFrame(); }
     }
     public class TouchControl : InputControl { public ButtonControl press { get; } = new ButtonControl(); public Vector2Control position { get; } = new Vector2Control(); }
@@ -117,15 +101,11 @@ namespace UnityEngine.InputSystem
     public class InputAction : IDisposable
     {
         public void Dispose() => enabled = false;
-        public struct CallbackContext { public T ReadValue<T>() where T : struct => default; }
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null) { this.name = name; }
         public string name { get; }
         public bool enabled { get; private set; }
-        public event Action<CallbackContext> performed, started, canceled;
         public void Enable() => enabled = true;
         public void Disable() => enabled = false;
-        public T ReadValue<T>() where T : struct => default;
-        public bool WasPressedThisFrame() => false;
         public bool IsPressed() => false;
         public InputAction AddBinding(string path) => this;
     }

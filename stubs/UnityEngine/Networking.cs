@@ -51,15 +51,11 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public CertificateHandler certificateHandler { get; set; }
-        public bool disposeCertificateHandlerOnDispose { get; set; } = true;
         public int timeout { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isDone { get; private set; }
-        public float downloadProgress => isDone ? 1 : 0;
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
@@ -76,12 +72,8 @@ namespace UnityEngine.Networking
         }
         public static UnityWebRequest Post(string uri, string postData, string contentType)
             => new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer(), uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData)) { contentType = contentType } };
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s);
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s);
 
         public void SetRequestHeader(string name, string value) => m_headers[name] = value;
-        public string GetResponseHeader(string name) => null;
-        public void Abort() { }
         public void Dispose() { }
 
         bool Trust(System.Security.Cryptography.X509Certificates.X509Certificate2 cert, System.Net.Security.SslPolicyErrors errors)
@@ -212,7 +204,6 @@ namespace UnityEngine.Purchasing
         public bool hasReceipt => false;
         public string receipt => null;
         public string transactionID => null;
-        public bool availableToPurchase => true;
     }
     public class ProductCollection
     {
@@ -242,11 +233,10 @@ namespace UnityEngine.Video
     public class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
-        public event EventHandler loopPointReached, prepareCompleted, started;
+        public event EventHandler prepareCompleted, started;
         public VideoClip clip { get; set; }
         public string url { get; set; }
         public VideoSource source { get; set; }
-        public bool isLooping { get; set; }
         public bool playOnAwake { get; set; }
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
@@ -255,7 +245,5 @@ namespace UnityEngine.Video
         public void Prepare() { isPrepared = true; prepareCompleted?.Invoke(this); }
         public void Play() { isPlaying = true; started?.Invoke(this); }
         public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
-        internal void Finish() { isPlaying = false; loopPointReached?.Invoke(this); }
     }
 }

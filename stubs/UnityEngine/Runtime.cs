@@ -30,7 +30,6 @@ namespace UnityEngine
         internal bool m_awoken, m_enabledCalled, m_startCalled;
         internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
         internal readonly List<(string method, float time, float repeat)> m_invokes = new List<(string, float, float)>();
-        public bool useGUILayout { get; set; } = true;
 
         static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
         internal static MethodInfo FindMethod(Type type, string name)
@@ -83,11 +82,8 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (var c in m_coroutines.ToArray()) StopCoroutine(c); }
 
         public void Invoke(string methodName, float time) => m_invokes.Add((methodName, Time.time + time, -1));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => m_invokes.Add((methodName, Time.time + time, repeatRate));
         public void CancelInvoke() => m_invokes.Clear();
         public void CancelInvoke(string methodName) => m_invokes.RemoveAll(i => i.method == methodName);
-        public bool IsInvoking(string methodName) => m_invokes.Any(i => i.method == methodName);
-        public bool IsInvoking() => m_invokes.Count > 0;
 
         public static void print(object message) => Debug.Log(message);
     }
@@ -101,29 +97,16 @@ namespace UnityEngine
         public void Reset() { }
     }
     public sealed class WaitForSeconds : YieldInstruction { internal float m_seconds; public WaitForSeconds(float seconds) { m_seconds = seconds; } }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_until;
-        public WaitForSecondsRealtime(float time) { m_until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < m_until;
-    }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> m_p; public WaitUntil(Func<bool> predicate) { m_p = predicate; }
         public override bool keepWaiting => !m_p();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_p; public WaitWhile(Func<bool> predicate) { m_p = predicate; }
-        public override bool keepWaiting => m_p();
-    }
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; internal set; }
         public virtual float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
@@ -191,12 +174,8 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float smoothDeltaTime => deltaTime;
-        public static float timeSinceLevelLoad => time;
         public static int frameCount { get; internal set; }
         static readonly System.Diagnostics.Stopwatch s_clock = System.Diagnostics.Stopwatch.StartNew();
-        public static float realtimeSinceStartup => (float)s_clock.Elapsed.TotalSeconds;
-        public static double realtimeSinceStartupAsDouble => s_clock.Elapsed.TotalSeconds;
     }
 
     /// The engine's player loop: the start program and the tests run frames through it.
