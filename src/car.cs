@@ -3736,6 +3736,10 @@ public class car : MonoBehaviour
             GameDataManager.GetSubPlayer().passed_training_in_highest_unlocked_level = false;
         }
         GameDataManager.SaveGameDataJson(JFileDataType.ProductSession);
+        if (AuthManager.Instance.IsAuthenticated())
+        {
+            AuthBasedPlayerWebServices.Instance.SaveProgress(level_data.LevelId.ToString(), score_achieved, num_of_stars_achieved);
+        }
 
         bool all_game_level_finished = LevelManager.isLastLevel(GameDataManager.GetSubPlayer().current_played_levelIndex);
         bool unlock_new_level = false;

@@ -1,8 +1,7 @@
-// Stand-in for the particle pack's ExtinguishableFire: a fire that records being put out.
+// Stand-in for the particle pack's ExtinguishableFire: no particles are drawn here, so putting it out changes nothing.
 using UnityEngine;
 
 public class ExtinguishableFire : MonoBehaviour
 {
-    public bool extinguished;
-    public void Extinguish() { extinguished = true; }
+    public void Extinguish() { }
 }

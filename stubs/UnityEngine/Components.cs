@@ -264,6 +264,6 @@ namespace UnityEngine.Audio
 
 namespace UnityEngine.Rendering
 {
+    // nothing of it is called, but a using of the game's (GameData.cs) needs the namespace to hold a type
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-
 }

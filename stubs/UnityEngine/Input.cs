@@ -87,10 +87,9 @@ namespace UnityEngine.InputSystem
     {
         public static Mouse current { get; } = new Mouse();
         public ButtonControl leftButton { get; } = new ButtonControl { name = "leftButton" };
-        public ButtonControl rightButton { get; } = new ButtonControl { name = "rightButton" };
         public Vector2Control position { get; } = new Vector2Control();
         public Vector2Control scroll { get; } = new Vector2Control();
-        internal void BeginFrame() { leftButton.BeginFrame(); rightButton.BeginFrame(); }
+        internal void BeginFrame() { leftButton.BeginFrame(); }
     }
     public class TouchControl : InputControl { public ButtonControl press { get; } = new ButtonControl(); public Vector2Control position { get; } = new Vector2Control(); }
     public class Touchscreen : InputDevice

@@ -44,7 +44,6 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbDELETE = "DELETE";
         readonly Dictionary<string, string> m_headers = new Dictionary<string, string>();
         public string url { get; set; }
         public string method { get; set; } = "GET";
@@ -171,12 +170,11 @@ namespace UnityEngine
 namespace UnityEngine.Analytics
 {
     public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled, TooManyItems, SizeLimitReached, TooManyRequests, InvalidData, UnsupportedPlatform }
-    /// Stand-in for Unity Analytics (legacy): events are recorded, nothing is sent.
+    /// Stand-in for Unity Analytics (legacy): nothing is sent.
     public static class Analytics
     {
-        public static readonly List<string> sent = new List<string>();
-        public static AnalyticsResult CustomEvent(string name) { sent.Add(name); return AnalyticsResult.Ok; }
-        public static AnalyticsResult CustomEvent(string name, IDictionary<string, object> data) { sent.Add(name); return AnalyticsResult.Ok; }
+        public static AnalyticsResult CustomEvent(string name) => AnalyticsResult.Ok;
+        public static AnalyticsResult CustomEvent(string name, IDictionary<string, object> data) => AnalyticsResult.Ok;
     }
 }
 

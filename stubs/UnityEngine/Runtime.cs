@@ -168,8 +168,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }
@@ -185,8 +183,6 @@ namespace UnityEngine
 
         public static void RunFrame(float deltaSeconds)
         {
-            Time.unscaledDeltaTime = deltaSeconds;
-            Time.unscaledTime += deltaSeconds;
             Time.deltaTime = deltaSeconds * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.frameCount++;

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: Application, Debug, PlayerPrefs (kept in a file), Resources
-// (loaded from src/Assets/Resources; art and sound come back as blank placeholders), Screen, attributes.
+// Stand-in for the Unity engine: Application, Debug, PlayerPrefs (kept in a file), Resources (the game ships
+// no resource files here: every resource it loads is a blank placeholder), Screen, attributes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -101,29 +101,11 @@ namespace UnityEngine
         }
     }
 
-    public class TextAsset : Object
-    {
-        public TextAsset() { }
-        public TextAsset(string text) { this.text = text; }
-        public string text { get; internal set; } = "";
-        public byte[] bytes { get; internal set; } = new byte[0];
-    }
+    public class TextAsset : Object { }
 
     public static class Resources
     {
         static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
-        /// The folder of the game's resources; found from the working folder upward unless the start program sets it.
-        public static string root { get; set; } = FindRoot();
-        static string FindRoot()
-        {
-            for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-            {
-                string p = Path.Combine(d.FullName, "src", "Assets", "Resources");
-                if (Directory.Exists(p)) return p;
-            }
-            return Path.Combine(Directory.GetCurrentDirectory(), "src", "Assets", "Resources");
-        }
-
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
@@ -131,16 +113,7 @@ namespace UnityEngine
             string key = type.Name + ":" + path;
             if (s_cache.TryGetValue(key, out var cached) && cached) return cached;
             Object result = null;
-            string file = Directory.Exists(Path.GetDirectoryName(Path.Combine(root, path)) ?? root)
-                ? Directory.GetFiles(Path.GetDirectoryName(Path.Combine(root, path)), Path.GetFileName(path) + ".*").FirstOrDefault(f => !f.EndsWith(".meta"))
-                : null;
-            if (type == typeof(TextAsset) || (type == typeof(Object) && file != null))
-            {
-                if (file == null) return null;
-                var bytes = File.ReadAllBytes(file);
-                result = new TextAsset { name = Path.GetFileName(path), text = System.Text.Encoding.UTF8.GetString(bytes), bytes = bytes };
-            }
-            else if (type == typeof(GameObject)) result = Prefabs.Get(path);
+            if (type == typeof(GameObject)) result = Prefabs.Get(path);
             else if (typeof(Component).IsAssignableFrom(type))
             {
                 var go = Prefabs.Get(path);

@@ -37,13 +37,8 @@ namespace TMPro
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public class OnChangeEvent : UnityEvent<string> { }
-        public class SubmitEvent : UnityEvent<string> { }
-        public class SelectionEvent : UnityEvent<string> { }
         [SerializeField] string m_Text = "";
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
-        public SelectionEvent onSelect = new SelectionEvent();
-        public SelectionEvent onDeselect = new SelectionEvent();
         public int characterLimit { get; set; }
         public ContentType contentType { get; set; }
         public bool isFocused { get; private set; }
@@ -64,7 +59,7 @@ namespace TMPro
             }
         }
         public void MoveToEndOfLine(bool shift, bool ctrl) => caretPosition = m_Text.Length;
-        public void ActivateInputField() { isFocused = true; onSelect.Invoke(m_Text); }
-        public void DeactivateInputField(bool clearSelection = false) { if (!isFocused) return; isFocused = false; onEndEdit.Invoke(m_Text); onDeselect.Invoke(m_Text); }
+        public void ActivateInputField() { isFocused = true; }
+        public void DeactivateInputField(bool clearSelection = false) { isFocused = false; }
     }
 }

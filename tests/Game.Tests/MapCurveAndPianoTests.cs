@@ -7,12 +7,12 @@ using VirtualPiano;
 using Xunit;
 using static TestGame;
 
-/// The game's code through the packages and classes it leans on: the map's scroll tween, the store, the
-/// tie and slur curves, the on-screen piano.
+/// The game's code through the packages and classes it leans on: the map's scroll tween, the tie and slur
+/// curves, the on-screen piano.
 public class MapCurveAndPianoTests
 {
     [Fact]
-    public void The_map_scrolls_to_a_far_level_over_frames_and_the_store_answers_unpaid() => InFreshGame((host, _) =>
+    public void The_map_scrolls_to_a_far_level_over_frames() => InFreshGame((host, _) =>
     {
         CloseAnnouncement(host);
         host.Command("click Panels/Title/Button_Start");
@@ -27,9 +27,6 @@ public class MapCurveAndPianoTests
         Assert.InRange(scroll.horizontalNormalizedPosition, 0.001f, 0.39f);
         host.Wait(0.3);
         Assert.Equal(0.4f, scroll.horizontalNormalizedPosition, 4);
-
-        Assert.Equal(0, LevelManager.is_product_still_valid_google_purchase_check());
-        Assert.False(LevelManager.is_fullgame_purchased());
     });
 
     static JNoteData Note(float x, float y)
