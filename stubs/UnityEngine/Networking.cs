@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Networking (UnityWebRequest and its handlers, WWWForm) and the obsolete WWW:
 // real HTTP through HttpClient. A server on this machine (the game-server stand-in) is trusted with its own certificate.
+// Also Unity IAP (UnityEngine.Purchasing: the codeless store listener, which answers unpaid, and its purchase button) and the video player.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -222,6 +223,21 @@ namespace UnityEngine.Purchasing
         }
         public static CodelessIAPStoreListener Instance { get; } = new CodelessIAPStoreListener();
         public IStoreController StoreController { get; } = new Store();
+    }
+    /// Stand-in for Unity IAP's codeless purchase button, on a Button: a click asks the store for the product;
+    /// the store stand-in answers unpaid, so only the failed event fires.
+    public class IAPButton : MonoBehaviour
+    {
+        public string productId;
+        public Events.UnityEvent<Product> onPurchaseComplete = new Events.UnityEvent<Product>();
+        public Events.UnityEvent<Product, PurchaseFailureReason> onPurchaseFailed = new Events.UnityEvent<Product, PurchaseFailureReason>();
+        void Start() => GetComponent<UI.Button>().onClick.AddListener(PurchaseProduct);
+        void PurchaseProduct()
+        {
+            var store = CodelessIAPStoreListener.Instance.StoreController;
+            store.InitiatePurchase(productId);
+            onPurchaseFailed.Invoke(store.products.WithID(productId), PurchaseFailureReason.PurchasingUnavailable);
+        }
     }
 }
 

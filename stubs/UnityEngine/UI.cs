@@ -26,6 +26,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         readonly List<UnityAction<T0, T1>> m_calls = new List<UnityAction<T0, T1>>();
+        public void AddListener(UnityAction<T0, T1> a) => m_calls.Add(a);
         public void Invoke(T0 a, T1 b) { foreach (var c in m_calls.ToArray()) c(a, b); }
     }
 }

@@ -202,7 +202,7 @@ public class PlayLevelTests
     }
 
     [Fact]
-    public void Finishing_the_last_free_level_without_the_full_version_ends_on_the_free_game_completed_screen()
+    public void Finishing_the_last_free_level_without_the_full_version_ends_on_the_free_game_completed_screen_and_the_next_level_asks_for_a_purchase_that_fails()
     {
         Play((host, notes) =>
         {
@@ -211,6 +211,19 @@ public class PlayLevelTests
             Assert.Equal(15, GameDataManager.GetSubPlayer().highest_levelIndex_finished);
             Assert.True(WaitFor(host, () => GameObject.Find("Panels/FreeGameCompleted") != null, 30), "no free game completed screen");
             Assert.Null(GameObject.Find("EpicVictory"));
+
+            // Continue leads to the map; the next level offers the full version, whose purchase the store refuses.
+            Assert.Equal("", host.Command("click Panels/FreeGameCompleted/Button_Continue"));
+            Assert.NotNull(GameObject.Find("LevelMap"));
+            host.Command($"click {Map}LevelButton_17");
+            Assert.NotNull(GameObject.Find("Panels/BuyFullVersionPC"));
+            var log = new System.Collections.Generic.List<string>();
+            Application.LogCallback collect = (m, _, _) => log.Add(m);
+            Application.logMessageReceived += collect;
+            try { Assert.Equal("", host.Command("click Panels/BuyFullVersionPC/Button_Buy")); }
+            finally { Application.logMessageReceived -= collect; }
+            Assert.Contains($"OnPurchaseFailed() failed ! product={BuyFullVersion.m_fullApp_id} reason=PurchasingUnavailable", log);
+            Assert.False(LevelManager.is_fullgame_purchased());
         }, level: 16, toBpm: 120);
     }
 
