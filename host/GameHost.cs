@@ -18,6 +18,8 @@ public class GameHost : IDisposable
     readonly Stopwatch m_clock = Stopwatch.StartNew();
     double m_last;
     Servers.StandInServer m_gameServer, m_signInServer;
+    GameObject m_pointed;
+    const string MidiKeyboard = "MIDI keyboard";
 
     /// Starts the server stand-ins and loads the scene, with the saved data in dataFolder.
     public GameHost(string dataFolder, bool startServers = true)
@@ -36,7 +38,7 @@ public class GameHost : IDisposable
             UnityEngine.Scene.Load(() => GameScene.Build(m_signInServer?.Url));
         }
         catch { Dispose(); throw; }
-        MidiPlugin.Instance.ConnectDevice("MIDI keyboard");
+        MidiPlugin.Instance.ConnectDevice(MidiKeyboard);
         Frame();
     }
 
@@ -83,7 +85,7 @@ public class GameHost : IDisposable
         do { System.Threading.Thread.Sleep((int)(FrameSeconds * 1000)); Frame(); } while (m_clock.Elapsed.TotalSeconds < until);
     }
 
-    /// One input line: click, type, key, note, release, wait, show. Returns what it prints.
+    /// One input line: click, point, slide, type, key, wheel, note, release, midi, wait, show. Returns what it prints.
     public string Command(string line)
     {
         var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -92,9 +94,26 @@ public class GameHost : IDisposable
         switch (parts[0])
         {
             case "click":
-                var go = arg.Contains("/#") ? NthChild(arg) : GameObject.Find(arg);
+                string press = arg.EndsWith(" down") ? "down" : arg.EndsWith(" up") ? "up" : null;     // held: pointer down, later up and the click
+                if (press != null) arg = arg.Substring(0, arg.Length - press.Length - 1);
+                if (arg.StartsWith("GUI:")) { GUI.Click(arg.Substring(4)); break; }                      // an OnGUI button, by its label
+                var go = Find(arg);
                 if (go == null) return "no active object " + arg;
-                ExecuteEvents.Click(go);
+                if (press == "down") ExecuteEvents.PointerDown(go);
+                else if (press == "up") ExecuteEvents.PointerUp(go);
+                else ExecuteEvents.Click(go);
+                break;
+            case "point":
+                var over = Find(arg);
+                if (over == null) return "no active object " + arg;
+                if (over != m_pointed) { if (m_pointed != null) ExecuteEvents.PointerExit(m_pointed); ExecuteEvents.PointerEnter(over); }
+                m_pointed = over;
+                break;
+            case "slide":
+                int at = arg.LastIndexOf(' ');
+                var slider = at > 0 ? Find(arg.Substring(0, at))?.GetComponent<Slider>() : null;
+                if (slider == null) return "no slider at " + arg;
+                slider.value = float.Parse(arg.Substring(at + 1), System.Globalization.CultureInfo.InvariantCulture);   // as a drag sets it
                 break;
             case "type":
                 var sp = arg.Split(' ', 2);
@@ -112,12 +131,23 @@ public class GameHost : IDisposable
                 if (k.Length > 1) foreach (var key in keys) key.Set(k[1] == "down");
                 else { foreach (var key in keys) key.Set(true); Frame(); Frame(); foreach (var key in keys) key.Set(false); }
                 break;
+            case "wheel":     // Input.GetAxis("Mouse ScrollWheel") over the next frame
+                Mouse.current.scroll.Set(new Vector2(0, float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)));
+                Frame();
+                Mouse.current.scroll.Set(Vector2.zero);
+                break;
             case "note":
                 var n = arg.Split(' ');
                 MidiPlugin.Instance.NoteOn(int.Parse(n[0]), n.Length > 1 ? int.Parse(n[1]) : 100);
                 break;
             case "release":
                 MidiPlugin.Instance.NoteOff(int.Parse(arg));
+                break;
+            case "midi":      // the keyboard unplugged, or plugged in by its name (one that is in is unplugged a frame before)
+                var plug = arg.Split(' ', 2);
+                if (plug[0] != "off" && plug[0] != "on") return "midi off | midi on [name]";
+                MidiPlugin.Instance.DisconnectDevice();
+                if (plug[0] == "on") { Frame(); MidiPlugin.Instance.ConnectDevice(plug.Length > 1 ? plug[1] : MidiKeyboard); }
                 break;
             case "wait":
                 Wait(double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
@@ -130,6 +160,8 @@ public class GameHost : IDisposable
         Frame();
         return "";
     }
+
+    static GameObject Find(string path) => path.Contains("/#") ? NthChild(path) : GameObject.Find(path);
 
     /// "parent/#n": the n-th active child of parent (clones of one prefab share a name).
     static GameObject NthChild(string arg)
@@ -171,6 +203,7 @@ public class GameHost : IDisposable
 
     public void Dispose()
     {
+        PlayerLoop.Quit();
         UnityEngine.Scene.Clear();
         m_gameServer?.Stop();
         m_signInServer?.Stop();

@@ -28,6 +28,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; } = new Texture2D(1, 1);
+        /// A sprite and its blank image share the name, as an imported sprite and its texture do.
+        public override string name { get => base.name; set => base.name = texture.name = value; }
         public Rect rect { get; private set; } = new Rect(0, 0, 1, 1);
         public Vector2 pivot { get; private set; }
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width, rect.height, 0));

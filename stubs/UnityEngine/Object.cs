@@ -17,6 +17,10 @@ namespace UnityEngine
         readonly int m_id = ++s_nextId;
         internal bool m_destroyed;
         string m_name = "";
+        /// The assets (objects that are neither a GameObject nor a component) while they live: loaded or created.
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Object, object> s_assets = new System.Runtime.CompilerServices.ConditionalWeakTable<Object, object>();
+        public Object() { if (!(this is GameObject || this is Component)) s_assets.Add(this, null); }
+        internal static IEnumerable<Object> LiveAssets() => s_assets.Select(a => a.Key).Where(o => o).ToArray();
         public virtual string name { get => m_name; set => m_name = value; }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => m_id;

@@ -183,6 +183,9 @@ namespace UnityEngine
         /// Work handed over from other threads (web requests) runs at the start of the next frame.
         public static void Post(Action a) { lock (s_mainThread) s_mainThread.Enqueue(a); }
 
+        /// The player quits: every script gets OnApplicationQuit, before the scene is unloaded.
+        public static void Quit() { foreach (var m in MonoBehaviour.s_all.ToArray()) if (!m.m_destroyed) m.CallMessage("OnApplicationQuit", null); }
+
         public static void RunFrame(float deltaSeconds)
         {
             Time.unscaledDeltaTime = deltaSeconds;
@@ -211,6 +214,7 @@ namespace UnityEngine
             foreach (var m in all) if (Live(m) && m.m_startCalled) m.CallMessage("LateUpdate", null);
             GUI.drawn.Clear();
             foreach (var m in all) if (Live(m) && m.m_startCalled) m.CallMessage("OnGUI", null);
+            GUI.s_clicked = null;
             Scene.ProcessDestroys();
         }
     }

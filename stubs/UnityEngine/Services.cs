@@ -155,7 +155,8 @@ namespace UnityEngine
             if (result != null) s_cache[key] = result;
             return result;
         }
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
+        /// Every live object of the type: the scene's, inactive ones too, and the assets loaded or created.
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true).Concat(Object.LiveAssets().OfType<T>()).ToArray();
     }
 
     /// Prefabs: blank placeholder GameObjects that a scene or Resources hands out; kept out of the scene.
@@ -221,7 +222,17 @@ namespace UnityEngine.Profiling
 {
     public static class Profiler
     {
-        public static long GetRuntimeMemorySizeLong(UnityEngine.Object o) => 0;
+        /// An object's memory, from its own data: a texture's pixels, a mesh's vertex and index arrays, an audio clip's samples.
+        public static long GetRuntimeMemorySizeLong(UnityEngine.Object o)
+        {
+            switch (o)
+            {
+                case UnityEngine.Texture t: return 4L * t.width * t.height;
+                case UnityEngine.Mesh m: return 12L * m.vertexCount + 12L * m.normals.Length + 8L * m.uv.Length + 4L * m.triangles.Length;
+                case UnityEngine.AudioClip c: return 4L * c.samples * c.channels;
+                default: return 0;
+            }
+        }
     }
 }
 

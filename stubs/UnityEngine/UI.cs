@@ -86,7 +86,10 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         /// The texts OnGUI drew in the last frame, in order (nothing is drawn): what the immediate-mode GUI shows.
         public static readonly List<string> drawn = new List<string>();
-        public static bool Button(Rect r, string text) { drawn.Add(text); return false; }
+        /// The label of the button a user clicked: GUI.Button returns true for it on the next OnGUI.
+        internal static string s_clicked;
+        public static void Click(string label) => s_clicked = label;
+        public static bool Button(Rect r, string text) { drawn.Add(text); return text == s_clicked; }
         public static bool Button(Rect r, string text, GUIStyle s) => Button(r, text);
         public static string TextArea(Rect r, string text) { drawn.Add(text); return text; }
         public static string TextArea(Rect r, string text, GUIStyle s) => TextArea(r, text);
@@ -149,24 +152,26 @@ namespace UnityEngine.EventSystems
         public virtual void OnPointerExit(PointerEventData d) => Execute(EventTriggerType.PointerExit, d);
     }
 
-    /// What a user's pointer does to an object: the start program's click goes through here.
+    /// What a user's pointer does to an object: the start program's click, press, release and pointing go through here.
     public static class ExecuteEvents
     {
-        public static void Click(GameObject go)
+        /// A click: the pointer comes over the object, presses, releases and leaves at once.
+        public static void Click(GameObject go) { PointerEnter(go); PointerDown(go); PointerUp(go); PointerExit(go); }
+        public static void PointerEnter(GameObject go) => Send<IPointerEnterHandler>(go, (h, d) => h.OnPointerEnter(d));
+        public static void PointerExit(GameObject go) => Send<IPointerExitHandler>(go, (h, d) => h.OnPointerExit(d));
+        public static void PointerDown(GameObject go) => Send<IPointerDownHandler>(go, (h, d) => h.OnPointerDown(d));
+        /// The release, then the click on the object that was pressed.
+        public static void PointerUp(GameObject go) { Send<IPointerUpHandler>(go, (h, d) => h.OnPointerUp(d)); Send<IPointerClickHandler>(go, (h, d) => h.OnPointerClick(d)); }
+
+        static void Send<T>(GameObject go, Action<T, PointerEventData> handle)
         {
             var data = new PointerEventData(EventSystem.current) { pointerPress = go, pointerEnter = go, pointerCurrentRaycast = new RaycastResult { gameObject = go } };
-            foreach (var h in go.GetComponents<IPointerEnterHandler>()) Execute(() => h.OnPointerEnter(data));
-            foreach (var h in go.GetComponents<IPointerDownHandler>()) Execute(() => h.OnPointerDown(data));
-            foreach (var h in go.GetComponents<IPointerUpHandler>()) Execute(() => h.OnPointerUp(data));
-            foreach (var h in go.GetComponents<IPointerClickHandler>()) Execute(() => h.OnPointerClick(data));
-            foreach (var h in go.GetComponents<IPointerExitHandler>()) Execute(() => h.OnPointerExit(data));
-        }
-
-        // as Unity's event system: a handler's exception is logged and the input goes on
-        static void Execute(Action handler)
-        {
-            try { handler(); }
-            catch (Exception e) { Debug.LogException(e); }
+            foreach (var h in go.GetComponents<T>())
+            {
+                // as Unity's event system: a handler's exception is logged and the input goes on
+                try { handle(h, data); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
     }
 }

@@ -182,22 +182,22 @@ public class MenuTests
     }
 
     [Fact]
-    public void Pointing_at_a_map_level_shows_its_number_title_and_description_after_a_moment()
+    public void Pointing_at_an_open_or_a_locked_map_level_shows_its_number_title_and_description_after_a_moment()
     {
         InFreshGame((host, data) =>
         {
             host.Command("click Panels/Products/Button_Next");
             host.Command($"click {Characters}/#3");
-            var pointer = GameObject.Find("LevelMap/Map/Biome_1/LevelButton_2").GetComponents<UnityEngine.EventSystems.EventTrigger>();   // one for enter, one for exit
-            var level = GameDataManager.m_all_levels[1];
-            foreach (var t in pointer) t.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(null));
-            host.Frame();
-            Assert.Null(GameObject.Find("AlertCanvas/Tooltip_White"));        // not before 0.6 seconds
-            Assert.True(WaitFor(host, () => GameObject.Find("AlertCanvas/Tooltip_White") != null, 2), "no tooltip");
-            Assert.Equal(GameDataManager.make_string_in_user_note_naming("2 - " + level.Title), Text("AlertCanvas/Tooltip_White/m_title"));
-            Assert.Equal(GameDataManager.make_string_in_user_note_naming(level.Description), Text("AlertCanvas/Tooltip_White/m_body"));
-            foreach (var t in pointer) t.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(null));
-            Assert.Null(GameObject.Find("AlertCanvas/Tooltip_White"));
+            foreach (var i in new[] { 1, 2 })                                   // level 2 open, level 3 locked
+            {
+                var level = GameDataManager.m_all_levels[i];
+                host.Command($"point LevelMap/Map/Biome_1/LevelButton_{i + 1}");     // from level 2, the pointer leaves it: its tooltip closes
+                Assert.Null(GameObject.Find("AlertCanvas/Tooltip_White"));        // not before 0.6 seconds
+                Assert.True(WaitFor(host, () => GameObject.Find("AlertCanvas/Tooltip_White") != null, 2), "no tooltip");
+                Assert.Equal(GameDataManager.make_string_in_user_note_naming($"{i + 1} - " + level.Title), Text("AlertCanvas/Tooltip_White/m_title"));
+                Assert.Equal(GameDataManager.make_string_in_user_note_naming(level.Description), Text("AlertCanvas/Tooltip_White/m_body"));
+            }
+            Assert.True(Mirelix.MapController.Instance.MapLevelButtons[2].Lock.activeSelf);
         });
     }
 }

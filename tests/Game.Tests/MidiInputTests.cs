@@ -67,6 +67,23 @@ public class MidiInputTests
         foreach (var line in new[] { "release 60", "release 64" }) host.Command(line);
     });
 
+    [Fact]
+    public void Unplugged_a_level_offers_the_computer_keyboard_and_a_61_key_keyboard_plugged_in_is_known_by_its_name() => InFreshGame(host =>
+    {
+        host.Command("midi off");
+        Assert.NotNull(GameObject.Find("AlertCanvas/LeftPanel/Button_MidiDisconnected"));
+        foreach (var path in new[] { "Panels/Title/Button_Start", "Panels/Products/Button_Next", "Panels/Character_List/m_character_slots_content/#3", "LevelMap/Map/Biome_1/LevelButton_1" })
+            host.Command("click " + path);
+        Assert.Equal("Connect Your Piano Keyboard", Text("AlertCanvas/MessageBox/m_title"));
+        host.Command("click AlertCanvas/MessageBox/Button2");                  // Use Computer Keyboard
+        Assert.NotNull(GameObject.Find("AlertCanvas/MessageBox/PC_Keyboard_Image"));
+
+        host.Command("midi on Roland 61");
+        Assert.Null(GameObject.Find("AlertCanvas/LeftPanel/Button_MidiDisconnected"));
+        Assert.Equal(61, GameDataManager.m_game_data.num_of_midi_keyboard_keys);
+        Assert.False(GameDataManager.m_game_data.keyboard_manual_caliberation_is_needed);
+    });
+
     /// A new start of the program in a new data folder, once the start-up sync is done and its message box closed.
     static void InFreshGame(Action<GameHost> job) => TestGame.InFreshGame((host, _) =>
     {

@@ -215,6 +215,22 @@ public class PlayLevelTests
     }
 
     [Fact]
+    public void An_on_screen_piano_key_held_for_its_note_hits_it_in_time()
+    {
+        Play((host, notes) =>
+        {
+            string key = "click " + Canvas + "PianoButtons/VirtualPiano/C4";
+            Assert.Equal(60, Midi(notes[0]));
+            host.Command("click " + Canvas + "PianoButtons/Button_Piano");
+            int played = AudioSource.played.Count;
+            WaitUntil(host, notes[0].quarters_from_beginning); host.Command(key + " down");
+            WaitUntil(host, notes[0].quarters_from_beginning + notes[0].duration_in_quarters * 0.9); host.Command(key + " up");
+            Assert.Equal(1, GameScore.m_level_score_results.m_correct_notes);
+            Assert.DoesNotContain("Zira_Released_too_early", AudioSource.played.Skip(played));
+        });
+    }
+
+    [Fact]
     public void A_level_too_wide_for_the_keyboard_offers_a_skip_and_skipping_the_programs_last_level_ends_on_program_completed()
     {
         InFreshGame((host, _) =>

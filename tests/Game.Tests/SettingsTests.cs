@@ -21,6 +21,15 @@ public class SettingsTests
         Assert.NotNull(GameObject.Find("Panels/Settings"));
     }
 
+    /// Level 1 built from the map, as a user gets there, waiting for Play.
+    static void BuildLevelOne(GameHost host)
+    {
+        CloseAnnouncement(host);
+        foreach (var path in new[] { "Panels/Title/Button_Start", "Panels/Products/Button_Next", "Panels/Character_List/m_character_slots_content/#3", "LevelMap/Map/Biome_1/LevelButton_1", "LevelMap/NewCourse/Button_Continue" })
+            host.Command("click " + path);
+        Assert.True(WaitFor(host, () => GameObject.Find("MainGame/Canvas/Play_Options/Btn_Play_Unlocked") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
+    }
+
     static string Saved(JFileDataType file) => File.ReadAllText(GameDataManager.get_data_file_name(file)).Replace(" ", "");
 
     [Fact]
@@ -107,10 +116,7 @@ public class SettingsTests
     [Fact]
     public void Drawer_options_change_the_labels_staff_and_tips_of_the_built_level() => InFreshGame((host, _) =>
     {
-        CloseAnnouncement(host);
-        foreach (var path in new[] { "Panels/Title/Button_Start", "Panels/Products/Button_Next", "Panels/Character_List/m_character_slots_content/#3", "LevelMap/Map/Biome_1/LevelButton_1", "LevelMap/NewCourse/Button_Continue" })
-            host.Command("click " + path);
-        Assert.True(WaitFor(host, () => GameObject.Find("MainGame/Canvas/Play_Options/Btn_Play_Unlocked") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
+        BuildLevelOne(host);
         const string drawer = "MainGame/Canvas/Buttons_panel/", key = "MainGame/Car/Piano/Keys/C0/key/0";
         var labels = create_buildings.Instance.m_grand_staff_notes_data.Select(n => GameDataManager.get_gameobject_according_to_naming(n.text_CDE, n.text_DoReMi)).Where(t => t != null).ToList();
         Assert.NotEmpty(labels);
@@ -163,6 +169,21 @@ public class SettingsTests
     });
 
     [Fact]
+    public void A_camera_slider_moves_the_camera_and_the_mouse_wheel_sets_the_time_scale() => InFreshGame((host, _) =>
+    {
+        BuildLevelOne(host);
+        host.Command("click MainGame/Canvas/Button_Eye");
+        var camera = GameObject.Find("MainGame/Main Camera").transform;
+        float y = camera.position.y;
+        host.Command("slide MainGame/Canvas/EyeSettings/Slider_y 90");
+        Assert.True(camera.position.y > y, "the camera did not rise");
+
+        host.Command("wheel -0.1");
+        Assert.Equal(0.9f, Time.timeScale, 3);
+        Assert.Equal("Time Scale : 0.9", Text("AlertCanvas/Text_TimeScale"));
+    });
+
+    [Fact]
     public void Metronome_clicks_once_a_beat_for_the_bpm_and_once_a_quarter_in_quarter_mode() => InFreshGame((host, _) =>
     {
         car.m_bpm = 120;
@@ -195,12 +216,18 @@ public class SettingsTests
         Keyboard.current.escapeKey.Set(true); Keyboard.current.digit0Key.Set(true); host.Frame();
         Keyboard.current.escapeKey.Set(false); Keyboard.current.digit0Key.Set(false); host.Frame();
         Assert.DoesNotContain(GUI.drawn, t => t.Contains("Secret trigger activated!"));
+        for (int i = 0; i < 3; i++) host.Command("click AlertCanvas/LeftPanel/Button_Secret");
+        host.Command("click GUI:X");                                               // the log's close button
+        host.Frame();
+        Assert.DoesNotContain(GUI.drawn, t => t.Contains("Secret trigger activated!"));
 
         // T + 0: the texture report; the same keys again close it.
         host.Command("key t down"); host.Command("key digit0"); host.Command("key t up");
-        Assert.Contains(GUI.drawn, t => t.Contains("--- TEXTURES REPORT ---") && t.Contains("TOTAL ASSET MEMORY"));
+        Assert.Contains(GUI.drawn, t => t.Contains("--- TEXTURES REPORT ---") && !t.Contains("plus 0 smaller items"));   // the 1x1 blank art
         host.Command("key t down"); host.Command("key digit0"); host.Command("key t up");
         Assert.DoesNotContain(GUI.drawn, t => t.Contains("REPORT"));
+        host.Command("key s down"); host.Command("key digit0"); host.Command("key s up");      // S + 0: the sounds, 1 s stereo clips
+        Assert.Contains(GUI.drawn, t => t.Contains("<b>0.34 MB</b> | Connected |"));
 
         // End: free-fly; X slides the camera right at 20 units a second; Home ends it.
         Assets.Code.LevelManager.Instance.switch_to_MainGame();
