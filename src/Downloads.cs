@@ -407,8 +407,11 @@ public class Downloads : MonoBehaviour
             if (toggle != null)
             {
                 toggle.isOn = false;
+                toggle.interactable = true;
             }
         }
+        foreach (EventTrigger trigger in row_gobj.GetComponentsInChildren<EventTrigger>(true))
+            Destroy(trigger);
 
         // Rows come from the pool, so the toggle is reset here. Free and fully-purchased programs
         // stay selectable.

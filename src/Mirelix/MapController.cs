@@ -188,6 +188,7 @@ namespace Mirelix
                 // A per-iteration copy, so each listener reports its own button's index rather
                 // than the loop's final value.
                 int level_index = i;
+                MapLevelButtons[i].button.onClick.RemoveAllListeners();
                 MapLevelButtons[i].button.onClick.AddListener(() => { map_button_was_pressed(level_index); });
 
                 var level = GameDataManager.m_all_levels[i];

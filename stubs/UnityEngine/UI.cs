@@ -15,6 +15,7 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> m_calls = new List<UnityAction>();
         public void AddListener(UnityAction a) => m_calls.Add(a);
+        public void RemoveAllListeners() => m_calls.Clear();
         public void Invoke() { foreach (var c in m_calls.ToArray()) c(); }
     }
     public class UnityEvent<T0> : UnityEventBase

@@ -40,6 +40,28 @@ public class ServerSyncTests
     });
 
     [Fact]
+    public void A_row_that_showed_the_paid_program_ticks_a_free_one_after_the_search_changes() => InFreshGame((host, _) =>
+    {
+        CloseAnnouncement(host);
+        host.Command("click Panels/Title/Button_Start");
+        host.Command("click Panels/Products/m_content_gobj/m_slot_add_prefab(Clone)");
+        Assert.True(WaitFor(host, () => GameObject.Find(Rows).transform.childCount >= 2));
+
+        host.Command("type Panels/Downloads/Input_Search classics");
+        host.Command($"click {Rows}/m_program_row_prefab(Clone)/Toggle_Program");
+        Assert.Contains("Toggle_Program [off]", GameHost.Screen());
+        Assert.Contains("\"Product key needed\"", GameHost.Screen());
+        host.Command("click AlertCanvas/MessageBox/Button_OK");
+
+        host.Command("type Panels/Downloads/Input_Search folk");   // the same pooled row, now Folk Tunes
+        host.Command($"click {Rows}/m_program_row_prefab(Clone)/Toggle_Program");
+        Assert.Contains("Toggle_Program [on]", GameHost.Screen());
+        Assert.Null(GameObject.Find("AlertCanvas/MessageBox"));
+        host.Command("click Panels/Downloads/Button_Download");
+        Assert.True(WaitFor(host, () => GameDataManager.m_game_data.current_product_id == 2));
+    });
+
+    [Fact]
     public void A_paid_program_asks_for_a_product_key_and_a_failed_sync_installs_nothing()
     {
         var log = new List<string>();

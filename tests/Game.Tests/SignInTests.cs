@@ -8,16 +8,17 @@ using static TestGame;
 /// progress through AuthBasedPlayerWebServices, tokens kept over a restart, a forged redirect refused.
 public class SignInTests
 {
-    const string Auth = "Panels/Settings/Auth";
+    const string Auth = "Panels/Settings/Group_Left/Content_Account/Auth";
 
     static string Status() => Text(Auth + "/statusText");
 
-    /// The settings panel with AuthUI, opened as Character_Select's settings button opens it.
+    /// The settings panel's Account tab with AuthUI, opened as Character_Select's settings button opens it.
     static GameHost OpenSettings(string data)
     {
         var host = new GameHost(data);
         LevelManager.switch_to_Panels("Settings");
         host.Frame();
+        host.Command("click Panels/Settings/Group_Left/MenuText_Account");
         return host;
     }
 
