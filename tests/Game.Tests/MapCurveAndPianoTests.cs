@@ -21,6 +21,7 @@ public class MapCurveAndPianoTests
         var scroll = GameObject.Find("LevelMap").GetComponent<ScrollRect>();
         Assert.Equal(0f, scroll.horizontalNormalizedPosition);
 
+        host.Frame();     // the frame after the one that drew the map takes its time, so the tween starts on short frames
         // level 61 sits at 60 button spacings on a map of 5 biomes: 0.5 of the scroll length, less half a biome
         MapController.Instance.scroll_map_to_level_button(60, 0);
         host.Wait(0.05);
