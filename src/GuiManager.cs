@@ -49,14 +49,12 @@ public static class GuiManager
     }
 
     /// <summary>
-    /// The panels of the wait for the start button: Start_Panel, the play options and the map,
-    /// and Stop_Panel, whose AutoPlay / I Play buttons Play looks up with GameObject.Find.
+    /// The panels of the wait for the start button: Start_Panel, the play options and the map.
     /// </summary>
     public static void activate_start_panel()
     {
         activate_game_panel("Start_Panel");
         set_panel_active("Play_Options", true);
-        set_panel_active("Stop_Panel", true);
         set_panel_active(MAP_PANEL, true);
     }
 

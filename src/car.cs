@@ -1204,7 +1204,7 @@ public class car : MonoBehaviour
             set_note_color(note_data, m_active_color_scheme.note_killed_color);
             if (show_destroyed_text_on_target_hit)
             {
-                JAnimateAlphaJob.do_job(m_destroyed_text, 1f, 0f, speed: 3);
+                JAnimateAlphaJob.do_job(m_destroyed_text, 1f, 0f, speed: 2f / 3);
             }
             if (make_explosion_sound_on_target_hit)
             {
@@ -1554,7 +1554,7 @@ public class car : MonoBehaviour
         JAnimateColorJob.stop_job(m_finger_holdIt_text, m_finger_Shoot_text);
         UnityEngine.Color start_color = new UnityEngine.Color(1f, 0.5f, 0f);
         UnityEngine.Color end_color = new UnityEngine.Color(0.2f, 0.1f, 0f);
-        JAnimateColorJob.do_job(m_finger_ReleaseKey_text, start_color, end_color, speed: 5f);
+        JAnimateColorJob.do_job(m_finger_ReleaseKey_text, start_color, end_color, speed: 2f / 5);
 
         if (should_make_Release_voice_hint())
         {
@@ -1582,7 +1582,7 @@ public class car : MonoBehaviour
         JAnimateColorJob.stop_job(m_finger_holdIt_text, m_finger_ReleaseKey_text);
         UnityEngine.Color start_color = new UnityEngine.Color(1f, 0f, 0f);
         UnityEngine.Color end_color = new UnityEngine.Color(0.2f, 0f, 0f);
-        JAnimateColorJob.do_job(m_finger_Shoot_text, start_color, end_color, speed: 5f);
+        JAnimateColorJob.do_job(m_finger_Shoot_text, start_color, end_color, speed: 2f / 5);
 
         if (should_make_shoot_voice_hint())
         {
@@ -3644,7 +3644,7 @@ public class car : MonoBehaviour
        
         J_sound_manager.Instance.play_multiple_sounds_consecutively(new List<string> { "success 1", "show_time_unlocked", "unlocked 2" }, false, callback: callback_to_unlock_ShowTime);
         UnityEngine.Color end_color = new UnityEngine.Color(0.7f, 0.85f, 1f);
-        JAnimateColorJob.do_job(m_button_play_locked, UnityEngine.Color.gray, end_color, speed: 5f);
+        JAnimateColorJob.do_job(m_button_play_locked, UnityEngine.Color.gray, end_color, speed: 2f / 5);
     }
 
 
@@ -4422,6 +4422,8 @@ public class car : MonoBehaviour
             reset_timeLeft_spinner();
             hide_holdeIt_and_ReleaseKey_text();
             GuiManager.activate_start_panel();
+            SubPlayer sub_player = GameDataManager.GetSubPlayer();
+            set_active_state_to_three_play_buttons(GameDataManager.m_all_levels[sub_player.current_played_levelIndex].PlayMode == 2, sub_player.current_played_levelIndex == sub_player.highest_levelIndex_finished + 1);
             set_character_profile_image();
             Instance.m_eye_settings_button.SetActive(true);
             Instance.m_camera_settings_top_gobj.SetActive(true);
@@ -4461,9 +4463,10 @@ public class car : MonoBehaviour
 
     public static void set_active_state_to_three_play_buttons(bool is_auto_play_level, bool is_highest_unlocked_level)
     {
-        GameObject btn_Play_unlocked = GameObject.Find("MainGame/Canvas/Play_Options/Btn_Play_Unlocked");
-        GameObject btn_Play_locked = GameObject.Find("MainGame/Canvas/Play_Options/Btn_Play_Locked");
-        GameObject btn_Train = GameObject.Find("MainGame/Canvas/Play_Options/Btn_Train");
+        Transform play_options = GuiManager.get_main_game_panel("Play_Options").transform;
+        GameObject btn_Play_unlocked = play_options.Find("Btn_Play_Unlocked").gameObject;
+        GameObject btn_Play_locked = play_options.Find("Btn_Play_Locked").gameObject;
+        GameObject btn_Train = play_options.Find("Btn_Train").gameObject;
         
         SubPlayer sub_player = GameDataManager.GetSubPlayer();
         set_play_button_reward_icon(sub_player, btn_Play_unlocked);

@@ -113,6 +113,24 @@ public class PlayLevelTests
     }
 
     [Fact]
+    public void Play_is_locked_on_the_highest_unlocked_level_until_its_training_is_passed()
+    {
+        Play((host, notes) =>
+        {
+            var options = GuiManager.get_main_game_panel("Play_Options").transform;     // hidden while the level plays
+            Assert.True(options.Find("Btn_Play_Locked").gameObject.activeSelf);
+            Assert.False(options.Find("Btn_Play_Unlocked").gameObject.activeSelf);
+            foreach (var (at, line) in Timeline(notes)) { WaitUntil(host, at); host.Command(line); }
+
+            // Passed: the level starts over, and Show Time unlocks Play.
+            Assert.True(WaitFor(host, () => GameObject.Find(Canvas + "Play_Options/Btn_Play_Unlocked") != null, 30), "Play was not unlocked");
+            Assert.Null(GameObject.Find(Canvas + "Play_Options/Btn_Play_Locked"));
+            Assert.Equal("", host.Command("click " + Canvas + "Play_Options/Btn_Play_Unlocked"));
+            Assert.Equal(car.GameStage.PlayMetronome, car.m_game_stage);
+        }, "Btn_Train");
+    }
+
+    [Fact]
     public void Autoplay_plays_for_the_player_who_takes_over_with_I_play_and_a_level_ended_in_autoplay_only_stops()
     {
         Play((host, notes) =>
@@ -274,9 +292,10 @@ public class PlayLevelTests
         Assert.NotNull(GameObject.Find("LevelMap"));
 
         if (level > 1) GameDataManager.GetSubPlayer().highest_levelIndex_finished = level - 2;
+        GameDataManager.GetSubPlayer().passed_training_in_highest_unlocked_level = start != "Btn_Train";     // Play is open once training is passed
         host.Command($"click {Map}LevelButton_{level}");
         host.Command("click LevelMap/NewCourse/Button_Continue");     // the course's first level: its start panel
-        Assert.True(WaitFor(host, () => GameObject.Find("MainGame/Canvas/Play_Options/Btn_Play_Unlocked") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
+        Assert.True(WaitFor(host, () => GameObject.Find("MainGame/Canvas/Play_Options/Btn_Train") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
         var notes = create_buildings.Instance.m_grand_staff_notes_data.Where(n => !n.SkipBecauseOfTie).ToArray();
         Assert.NotEmpty(notes);
 

@@ -110,7 +110,7 @@ public class SettingsTests
         CloseAnnouncement(host);
         foreach (var path in new[] { "Panels/Title/Button_Start", "Panels/Products/Button_Next", "Panels/Character_List/m_character_slots_content/#3", "LevelMap/Map/Biome_1/LevelButton_1", "LevelMap/NewCourse/Button_Continue" })
             host.Command("click " + path);
-        Assert.True(WaitFor(host, () => GameObject.Find("MainGame/Canvas/Play_Options/Btn_Play_Unlocked") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
+        Assert.True(WaitFor(host, () => GameObject.Find("MainGame/Canvas/Play_Options/Btn_Train") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
         const string drawer = "MainGame/Canvas/Buttons_panel/", key = "MainGame/Car/Piano/Keys/C0/key/0";
         var labels = create_buildings.Instance.m_grand_staff_notes_data.Select(n => GameDataManager.get_gameobject_according_to_naming(n.text_CDE, n.text_DoReMi)).Where(t => t != null).ToList();
         Assert.NotEmpty(labels);
