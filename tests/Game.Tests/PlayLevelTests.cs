@@ -113,6 +113,25 @@ public class PlayLevelTests
     }
 
     [Fact]
+    public void Play_is_locked_on_the_highest_unlocked_level_until_its_training_is_passed()
+    {
+        Play((host, notes) =>
+        {
+            var options = GuiManager.get_main_game_panel("Play_Options").transform;     // hidden while the level plays
+            Assert.True(options.Find("Btn_Play_Locked").gameObject.activeSelf);
+            Assert.False(options.Find("Btn_Play_Unlocked").gameObject.activeSelf);
+            foreach (var (at, line) in Timeline(notes)) { WaitUntil(host, at); host.Command(line); }
+
+            // Passed: the level starts over, and Show Time unlocks Play.
+            Assert.True(WaitFor(host, () => GameObject.Find(Canvas + "Play_Options/Btn_Play_Unlocked") != null, 30), "Play was not unlocked");
+            Assert.Null(GameObject.Find(Canvas + "Play_Options/Btn_Play_Locked"));
+            Assert.Equal("", host.Command("click " + Canvas + "Play_Options/Btn_Play_Unlocked"));
+            Assert.Equal(car.GameStage.PlayMetronome, car.m_game_stage);
+            Assert.False(car.m_is_train_mode);
+        }, "Btn_Train");
+    }
+
+    [Fact]
     public void Autoplay_plays_for_the_player_who_takes_over_with_I_play_and_a_level_ended_in_autoplay_only_stops()
     {
         Play((host, notes) =>
@@ -279,23 +298,25 @@ public class PlayLevelTests
     static int Midi(JNoteData n) => (n.octave + 1) * 12 + (int)n.note_letter_enum;
 
     /// note/release lines at the song times (in quarters) the game sets for its notes; a release at 90% of the note, as autoplay does.
-    static (double at, string line)[] Timeline(JNoteData[] notes) =>
+    internal static (double at, string line)[] Timeline(JNoteData[] notes) =>
         notes.SelectMany(n => new[] { (n.quarters_from_beginning, "note " + Midi(n)), (n.quarters_from_beginning + n.duration_in_quarters * 0.9, "release " + Midi(n)) })
              .OrderBy(e => e.Item1).ToArray();
 
     static DateTime s_firstNote;
 
     /// Runs frames until the song reaches the given quarter, counted from the moment the bar reached the first note.
-    static void WaitUntil(GameHost host, double quarters)
+    internal static void WaitUntil(GameHost host, double quarters)
     {
         var when = s_firstNote.AddSeconds(quarters * 60.0 / car.m_bpm);
         while (DateTime.UtcNow < when) host.Wait(0.005);
     }
 
     /// From start-up to level 1 started with Play (BPM raised to 60 with the BPM button), then the play itself.
-    /// Another start button, character slot, level (a later one as a player who has finished those before it) or BPM may be given.
-    static void Play(Action<GameHost, JNoteData[]> play, string start = "Btn_Play_Unlocked", int character = 3, int level = 1, int toBpm = 60) => InFreshGame((host, _) =>
+    /// Another start button, character slot, level (a later one as a player who has finished those before it) or BPM may be given,
+    /// and what is done first, on the title.
+    internal static void Play(Action<GameHost, JNoteData[]> play, string start = "Btn_Play_Unlocked", int character = 3, int level = 1, int toBpm = 60, Action<GameHost> first = null) => InFreshGame((host, _) =>
     {
+        first?.Invoke(host);
         CloseAnnouncement(host);
         host.Command("click Panels/Title/Button_Start");
         host.Command("click Panels/Products/Button_Next");
@@ -303,9 +324,10 @@ public class PlayLevelTests
         Assert.NotNull(GameObject.Find("LevelMap"));
 
         if (level > 1) GameDataManager.GetSubPlayer().highest_levelIndex_finished = level - 2;
+        GameDataManager.GetSubPlayer().passed_training_in_highest_unlocked_level = start != "Btn_Train";     // Play is open once training is passed
         host.Command($"click {Map}LevelButton_{level}");
         host.Command("click LevelMap/NewCourse/Button_Continue");     // the course's first level: its start panel
-        Assert.True(WaitFor(host, () => GameObject.Find("MainGame/Canvas/Play_Options/Btn_Play_Unlocked") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
+        Assert.True(WaitFor(host, () => GameObject.Find("MainGame/Canvas/Play_Options/Btn_Train") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
         var notes = create_buildings.Instance.m_grand_staff_notes_data.Where(n => !n.SkipBecauseOfTie).ToArray();
         Assert.NotEmpty(notes);
 

@@ -30,24 +30,27 @@ public class SignInTests
     }
 
     [Fact]
-    public void Signed_in_player_saves_a_levels_progress_and_reads_it_back()
+    public void A_level_passed_by_a_signed_in_player_reaches_the_sign_in_servers_progress()
     {
-        InDataFolder(data =>
+        PlayLevelTests.Play((host, notes) =>
         {
-            using var host = OpenSettings(data);
-            Assert.Equal("Not signed in", Status());
-            SignIn(host);
+            foreach (var (at, line) in PlayLevelTests.Timeline(notes)) { PlayLevelTests.WaitUntil(host, at); host.Command(line); }
+            Assert.True(WaitFor(host, () => car.m_game_stage != car.GameStage.Started, 20), "the level did not end");
 
-            bool? saved = null;
-            AuthBasedPlayerWebServices.Instance.SaveProgress("1001", 870, 3, ok => saved = ok);
-            WaitFor(host, () => saved != null);
-            Assert.True(saved);
-
+            // The progress the game reads back from the server, asked again until the level's save has arrived.
             List<PlayerProgressItem> progress = null;
-            AuthBasedPlayerWebServices.Instance.GetProgress(p => progress = p);
-            WaitFor(host, () => progress != null);
+            bool asking = false;
+            WaitFor(host, () =>
+            {
+                if (!asking) { asking = true; AuthBasedPlayerWebServices.Instance.GetProgress(p => { progress = p; asking = false; }); }
+                return progress?.Count > 0;
+            });
             var item = Assert.Single(progress);
-            Assert.Equal(("1001", 870, 3, "Completed"), (item.levelId, item.score, item.stars, item.completionStatus));
+            Assert.Equal((GameDataManager.m_all_levels[0].LevelId.ToString(), 100, 3, "Completed"), (item.levelId, item.score, item.stars, item.completionStatus));
+        }, first: host =>
+        {
+            AuthManager.Instance.SignIn();
+            Assert.True(WaitFor(host, () => AuthManager.Instance.IsAuthenticated()), "not signed in");
         });
     }
 
