@@ -121,9 +121,7 @@ public class GameHost : IDisposable
                 if (field == null) return "no active object " + sp[0];
                 var input = field.GetComponent<TMP_InputField>();
                 if (input == null) return "no input field at " + sp[0];
-                input.ActivateInputField();
                 input.text = sp.Length > 1 ? sp[1] : "";
-                input.DeactivateInputField();
                 break;
             case "key":
                 var k = arg.Split(' ');

@@ -41,7 +41,6 @@ namespace TMPro
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public int characterLimit { get; set; }
         public ContentType contentType { get; set; }
-        public bool isFocused { get; private set; }
         public int caretPosition { get; set; }
         public TMP_Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
@@ -59,7 +58,5 @@ namespace TMPro
             }
         }
         public void MoveToEndOfLine(bool shift, bool ctrl) => caretPosition = m_Text.Length;
-        public void ActivateInputField() { isFocused = true; }
-        public void DeactivateInputField(bool clearSelection = false) { isFocused = false; }
     }
 }
