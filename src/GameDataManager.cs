@@ -463,15 +463,19 @@ static public partial class GameDataManager
 				break;
 			case "Toggle_RepeatSign":
 				m_game_data.show_repeat_sign = isOn;
+				SaveGameDataJson(content_type: JFileDataType.MasterGameDataSession);
 				break;
 			case "Toggle_AUTO_sign":
 				m_game_data.show_AUTO_sign_when_auto_play = isOn;
+				SaveGameDataJson(content_type: JFileDataType.MasterGameDataSession);
 				break;
 			case "Toggle_release_too_early":
 				m_game_data.show_release_too_early_sign = isOn;
+				SaveGameDataJson(content_type: JFileDataType.MasterGameDataSession);
 				break;
 			case "Toggle_release_too_late":
 				m_game_data.show_release_too_late_sign = isOn;
+				SaveGameDataJson(content_type: JFileDataType.MasterGameDataSession);
 				break;
 			default:
 				JLogger.Instance.JDebug_Error("the toggle " + toggle_name + " has no code to handle its clicks. Add some code in GameDataManager.cs in update_settings() switch case");

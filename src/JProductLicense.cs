@@ -70,6 +70,9 @@ public class JProductLicense : MonoBehaviour
 
     public void buy_product_key()
     {
+        // The one-panel switch records no history, so the screen under the popup is pushed for Back.
+        foreach (Transform panel in PanelsManager.Instance.transform)
+            if (panel.gameObject.activeInHierarchy) PanelsManager.m_GoBack_history.Push(panel.gameObject);
         LevelManager.switch_to_Panels(PanelEnum.BuyFullVersionPC.ToString());
         gameObject.SetActive(false);
     }

@@ -204,7 +204,7 @@ public class JSettings : MonoBehaviour
                 $"Valid values are from 2 till the highest unlocked level (currently {GameDataManager.GetSubPlayer().highest_levelIndex_finished + 2})");
             return;
         }
-        if (intFromText >= GameDataManager.GetSubPlayer().highest_levelIndex_finished + 2)
+        if (intFromText > GameDataManager.GetSubPlayer().highest_levelIndex_finished + 2)
         {
             message_box("Value is too big", $"Level {intFromText} is already locked. " +
                 $"Valid values are from 1 till the highest unlocked level (currently {GameDataManager.GetSubPlayer().highest_levelIndex_finished + 2})");

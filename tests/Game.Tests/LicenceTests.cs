@@ -68,4 +68,21 @@ public class LicenceTests
             Assert.NotNull(GameObject.Find("AlertCanvas/ProductKey_Popup/Button_Buy"));
         });
     }
+
+    [Fact]
+    public void Back_from_the_buy_panel_on_a_new_game_returns_to_the_title_under_the_key_popup()
+    {
+        InFreshGame((host, _) =>
+        {
+            CloseAnnouncement(host);
+            host.Command("click Panels/Title/Button_ProductKey");
+            Assert.Equal("", host.Command("click AlertCanvas/ProductKey_Popup/Button_Buy"));
+            Assert.NotNull(GameObject.Find("Panels/BuyFullVersionPC"));
+            Assert.Equal("", host.Command("click Panels/BuyFullVersionPC/Button_Back"));
+            Assert.NotNull(GameObject.Find("Panels/Title"));
+            Assert.Null(GameObject.Find("Panels/Character_Select"));
+            host.Command("click Panels/Title/Button_Start");
+            Assert.NotNull(GameObject.Find("Panels/Products"));
+        });
+    }
 }

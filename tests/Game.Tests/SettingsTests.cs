@@ -41,6 +41,7 @@ public class SettingsTests
             Assert.Contains("Toggle_Terrain [on]", GameHost.Screen());
             host.Command("click " + Graphics + "Toggle_Terrain");
             Assert.Contains("\"do_terrain\":false", Saved(JFileDataType.ProductSession));
+            host.Command("click " + Graphics + "Toggle_RepeatSign");
 
             // CDE and DoReMi are a radio pair: choosing DoReMi clears CDE, saves it, and the labels follow.
             host.Command("click " + Graphics + "Toggle_DoReMe");
@@ -55,13 +56,14 @@ public class SettingsTests
             OpenSettings(host);
             var screen = GameHost.Screen();
             Assert.Contains("Toggle_Terrain [off]", screen);
+            Assert.Contains("Toggle_RepeatSign [on]", screen);
             Assert.Contains("Toggle_DoReMe [on]", screen);
             Assert.False(GameDataManager.m_product_game_data.do_terrain);
         }
     });
 
     [Fact]
-    public void Levels_tab_unlocks_up_to_the_typed_level_and_locks_from_one_but_never_the_first() => InFreshGame((host, _) =>
+    public void Levels_tab_unlocks_up_to_the_typed_level_and_locks_from_an_open_one_but_never_the_first() => InFreshGame((host, _) =>
     {
         OpenSettings(host);
         host.Command("click Panels/Settings/Group_Left/MenuText_Levels");
@@ -77,6 +79,14 @@ public class SettingsTests
         host.Command("click " + Levels + "Button_LockLevels");
         Assert.Contains("\"We cannot lock the first level\"", GameHost.Screen());
         Assert.Equal(3, GameDataManager.GetSubPlayer().highest_levelIndex_finished);
+
+        // From a locked level is refused; from the highest open one locks it alone.
+        host.Command("type " + Levels + "Input_LockFrom 6");
+        host.Command("click " + Levels + "Button_LockLevels");
+        Assert.Contains("\"Value is too big\"", GameHost.Screen());
+        host.Command("type " + Levels + "Input_LockFrom 5");
+        host.Command("click " + Levels + "Button_LockLevels");
+        Assert.Equal(2, GameDataManager.GetSubPlayer().highest_levelIndex_finished);
 
         host.Command("type " + Levels + "Input_LockFrom 3");
         host.Command("click " + Levels + "Button_LockLevels");
