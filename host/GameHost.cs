@@ -24,12 +24,12 @@ public class GameHost : IDisposable
     /// Starts the server stand-ins and loads the scene, with the saved data in dataFolder.
     public GameHost(string dataFolder, bool startServers = true)
     {
-        Application.persistentDataPath = dataFolder;
+        Application.persistentDataPath = System.IO.Path.GetFullPath(dataFolder);
         System.IO.Directory.CreateDirectory(dataFolder);
         if (startServers)
         {
             m_gameServer = Servers.GameServerStandIn.Start();
-            m_signInServer = Servers.SignInStandIn.Start(0);
+            m_signInServer = Servers.SignInStandIn.Start(0, System.IO.Path.Combine(dataFolder, "SignInStandIn.json"));
         }
         try
         {

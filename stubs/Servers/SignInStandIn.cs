@@ -1,13 +1,14 @@
 // Stand-in for the sign-in server (OAuth2 authorization code with PKCE) and its player API, as
 // AuthManager and AuthBasedPlayerWebServices call them: /connect/authorize, /connect/token,
-// /user/info and /player/progress. Plain http on 127.0.0.1, one fixed test user, tokens and
-// progress kept in memory.
+// /user/info and /player/progress. Plain http on 127.0.0.1, one fixed test user. Tokens and
+// progress are kept in a file, read back when it starts, as a real server outlives the game.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
@@ -21,16 +22,25 @@ namespace Servers
         public const string UserDisplayName = "Test Player";
 
         readonly Dictionary<string, (string challenge, string redirect_uri)> m_codes = new Dictionary<string, (string, string)>();
-        readonly Dictionary<string, string> m_access_tokens = new Dictionary<string, string>();   // token -> user
-        readonly Dictionary<string, string> m_refresh_tokens = new Dictionary<string, string>();  // token -> user
-        readonly Dictionary<string, Dictionary<string, JsonNode>> m_progress = new Dictionary<string, Dictionary<string, JsonNode>>(); // user -> levelId -> item
+        Dictionary<string, string> m_access_tokens = new Dictionary<string, string>();   // token -> user
+        Dictionary<string, string> m_refresh_tokens = new Dictionary<string, string>();  // token -> user
+        Dictionary<string, Dictionary<string, JsonNode>> m_progress = new Dictionary<string, Dictionary<string, JsonNode>>(); // user -> levelId -> item
+        string m_file;
+        static readonly JsonSerializerOptions Fields = new JsonSerializerOptions { IncludeFields = true };
 
-        /// <summary>Starts the stand-in on http://127.0.0.1:port; set AuthManager's authServerUrl and apiUrl to its Url.</summary>
-        public static StandInServer Start(int port = 44310)
+        /// <summary>
+        /// Starts the stand-in on http://127.0.0.1:port, with the tokens and progress kept in file;
+        /// set AuthManager's authServerUrl and apiUrl to its Url.
+        /// </summary>
+        public static StandInServer Start(int port, string file)
         {
-            var server = new SignInStandIn();
+            var server = new SignInStandIn { m_file = file };
+            if (File.Exists(file))
+                (server.m_access_tokens, server.m_refresh_tokens, server.m_progress) = JsonSerializer.Deserialize<(Dictionary<string, string>, Dictionary<string, string>, Dictionary<string, Dictionary<string, JsonNode>>)>(File.ReadAllText(file), Fields);
             return new StandInServer(port, false, server.Handle);
         }
+
+        void Save() => File.WriteAllText(m_file, JsonSerializer.Serialize((m_access_tokens, m_refresh_tokens, m_progress), Fields));
 
         async Task Handle(HttpContext ctx)
         {
@@ -59,6 +69,7 @@ namespace Servers
                     case ("POST", "/connect/token"):
                         reply = Token(form);
                         if (reply == null) { status = 400; reply = new JsonObject { ["error"] = "invalid_grant" }; }
+                        else Save();
                         break;
                     case ("GET", "/user/info") when user != null:
                         reply = new JsonObject { ["lPlayerId"] = user, ["email"] = UserEmail, ["displayName"] = UserDisplayName };
@@ -66,6 +77,7 @@ namespace Servers
                     case ("POST", "/player/progress") when user != null:
                         var item = JsonNode.Parse(body);
                         Progress(user)[(string)item["levelId"]] = item;
+                        Save();
                         reply = new JsonArray(Progress(user).Values.Select(v => v.DeepClone()).ToArray());
                         break;
                     case ("GET", "/player/progress") when user != null:

@@ -59,12 +59,23 @@ public class SignInTests
     {
         InDataFolder(data =>
         {
-            using (var host = OpenSettings(data)) SignIn(host);
+            using (var host = OpenSettings(data))
+            {
+                SignIn(host);
+                bool? saved = null;
+                AuthBasedPlayerWebServices.Instance.SaveProgress("2000000000", 100, 3, ok => saved = ok);     // as a passed level 1 saves it
+                Assert.True(WaitFor(host, () => saved == true), "the progress was not saved");
+            }
 
             using (var host = OpenSettings(data))
             {
                 Assert.True(AuthManager.Instance.IsAuthenticated());
                 Assert.Equal("Signed in as Player: " + Servers.SignInStandIn.UserId, Status());
+                // The sign-in server still knows the kept token and the progress stored before the restart.
+                List<PlayerProgressItem> progress = null;
+                AuthBasedPlayerWebServices.Instance.GetProgress(p => progress = p);
+                Assert.True(WaitFor(host, () => progress != null));
+                Assert.Equal("2000000000", Assert.Single(progress).levelId);
                 Assert.Equal("", host.Command($"click {Auth}/Authenticated/Button_SignOut"));
                 Assert.Equal("Not signed in", Status());
                 Assert.NotNull(GameObject.Find(Auth + "/Unauthenticated/Button_SignIn"));
