@@ -32,16 +32,27 @@ namespace Assets.Code
         private object finish_func_param;
 
         /// <summary>
-        /// Must be called each frame with the current UTC time. Finished jobs are collected and
-        /// removed after the loop because the dictionary cannot change while enumerated; a finish
-        /// callback that starts or stops a job on the dictionary would throw for that reason.
+        /// Must be called each frame with the current UTC time. The loop runs over a copy of the
+        /// jobs, so a finish callback may start or stop jobs; finished jobs are removed after it.
         /// </summary>
         public static void update_objects_alpha_values(DateTime UtcNow)
         {
             HashSet<GameObject> finished_jobs_objects = new HashSet<GameObject>();
 
-            foreach (JAnimateAlphaJob job in m_anim_alpha_jobs.Values)
+            foreach (JAnimateAlphaJob job in new List<JAnimateAlphaJob>(m_anim_alpha_jobs.Values))
             {
+                if (!m_anim_alpha_jobs.TryGetValue(job.gobj, out JAnimateAlphaJob current_job) || current_job != job)
+                {
+                    continue;
+                }
+
+                // A destroyed object has nothing left to animate; its job is dropped.
+                if (job.gobj == null)
+                {
+                    finished_jobs_objects.Add(job.gobj);
+                    continue;
+                }
+
                 if (job.start_time > UtcNow)
                 {
                     continue;
@@ -73,7 +84,6 @@ namespace Assets.Code
 
                 if (did_finish)
                 {
-                    finished_jobs_objects.Add(job.gobj);
                     // Exact zero at the end turns the object off, so a full fade-out also hides
                     // it.
                     if (value == 0) job.gobj.SetActive(false);
@@ -89,6 +99,11 @@ namespace Assets.Code
                         {
                             JLogger.Instance.JDebug_Error("Exception in alpha animation callback ex=" + ex, null, JLogger.WarningLevel.L3_Important);
                         }
+                    }
+                    // A callback that restarts this object's job resets its start alpha; that job is kept.
+                    if (job.value_at_t_zero != float.MinValue)
+                    {
+                        finished_jobs_objects.Add(job.gobj);
                     }
                 }
             }
