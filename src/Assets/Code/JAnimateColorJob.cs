@@ -38,10 +38,13 @@ namespace Assets.Code
         /// </summary>
         public static void update_objects_color_values(DateTime UtcNow)
         {            
-            HashSet<GameObject> finished_jobs_objects = new HashSet<GameObject>();
-
-            foreach (JAnimateColorJob job in m_anim_color_jobs.Values)
+            foreach (JAnimateColorJob job in new List<JAnimateColorJob>(m_anim_color_jobs.Values))
             {
+                if (!m_anim_color_jobs.TryGetValue(job.gobj, out JAnimateColorJob current_job) || current_job != job)
+                {
+                    continue;
+                }
+
                 if (job.start_time > UtcNow)
                 {
                     continue;
@@ -72,7 +75,7 @@ namespace Assets.Code
 
                 if (did_finish)
                 {
-                    finished_jobs_objects.Add(job.gobj);
+                    m_anim_color_jobs.Remove(job.gobj);
 
                     if (job.finish_func != null)
                     {
@@ -86,11 +89,6 @@ namespace Assets.Code
                         }
                     }
                 }
-            }
-
-            foreach (GameObject gobj in finished_jobs_objects)
-            {
-                m_anim_color_jobs.Remove(gobj);
             }
         }
 
