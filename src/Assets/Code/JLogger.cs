@@ -486,7 +486,7 @@ namespace Assets.Code
             // A server config of 0 for a per-minute count lands here, which means unlimited rather
             // than silent.
             if (max_per_period <= 0) //not active
-                return true;
+                return false;
 
             DateTime now = DateTime.UtcNow;
             if (player_calls.Count < max_per_period) //if the queue has space add a new time
