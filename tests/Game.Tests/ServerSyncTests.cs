@@ -37,6 +37,11 @@ public class ServerSyncTests
         Assert.Equal(new[] { "Hot Cross Buns", "Ode to Joy" }, GameDataManager.m_all_levels.Select(l => l.Title));
         Assert.NotNull(GameObject.Find("Panels/Products/m_content_gobj/Slot_Product_2"));
         Assert.Contains("\"1 Program was downloaded successfully\"", GameHost.Screen());
+
+        // The server removes a program this player doesn't have: the one in use stays.
+        Assets.Code.LevelManager.Instance.remove_products_according_to_server_result(new List<int> { 3 }, new List<Assets.Code.Product_data>());
+        Assert.Equal(2, GameDataManager.m_game_data.current_product_id);
+        Assert.Equal(new[] { 2, 1 }, GameDataManager.m_game_data.product_descriptions.Select(p => p.ProductId));
     });
 
     [Fact]

@@ -538,6 +538,7 @@ namespace Assets.Code
 
             if (res.defaultGroupId == -1)
             {//-1 means that this operation was done by user and so we should inform user of what was done  and switch to products panel
+                valid_products = valid_products ?? new List<Product_data>();
                 var title = get_text_for_products_downloed_successfully(valid_products, out var message);
                 MessageBox.Show(message, title);
                 //if one product was downloaded then switch to it
@@ -665,7 +666,7 @@ namespace Assets.Code
                         update_product_description(product);
                     }
 
-                    if (product.ProductId == GameDataManager.m_product.ProductId)
+                    if (GameDataManager.m_product != null && product.ProductId == GameDataManager.m_product.ProductId)
                     {
                         GameDataManager.update_currently_used_product(product);
                     }
@@ -854,7 +855,7 @@ namespace Assets.Code
                         continue;
                     }
 
-                    if (cur_prod_descr.ProductId == GameDataManager.m_game_data.current_product_id)
+                    if (cur_prod_descr.ProductId == GameDataManager.m_game_data.current_product_id && productIds_to_remove_hash.Contains(cur_prod_descr.ProductId))
                     {
                         is_CurrentProduct_on_server_removed = true;
                         continue;
