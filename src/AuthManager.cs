@@ -24,6 +24,7 @@ public class AuthManager : MonoBehaviour
     private DateTime tokenExpiry;
     private string lPlayerId;
     private bool isAuthenticated = false;
+    private bool isRefreshing = false;
     private string codeVerifier;
     private string authState;
     
@@ -249,6 +250,9 @@ public class AuthManager : MonoBehaviour
 
     private IEnumerator RefreshAuthToken()
     {
+        if (isRefreshing)
+            yield break;
+
         if (string.IsNullOrEmpty(refreshToken))
         {
             isAuthenticated = false;
@@ -263,7 +267,9 @@ public class AuthManager : MonoBehaviour
 
         using (UnityWebRequest www = UnityWebRequest.Post($"{authServerUrl}/connect/token", form))
         {
+            isRefreshing = true;
             yield return www.SendWebRequest();
+            isRefreshing = false;
 
             if (www.result != UnityWebRequest.Result.Success)
             {
