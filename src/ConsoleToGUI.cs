@@ -37,9 +37,9 @@ public class ConsoleToGUI : MonoBehaviour
     public void Update()
     {
         Keyboard keyboard = Keyboard.current;
-        // Both keys must go down in the same frame; holding Escape and then pressing 0 later does
-        // not toggle.
-        if (keyboard != null && keyboard.escapeKey.wasPressedThisFrame && keyboard.digit0Key.wasPressedThisFrame)
+        // Escape must be held down when 0 is pressed; pressing both in the same frame also
+        // toggles.
+        if (keyboard != null && keyboard.escapeKey.isPressed && keyboard.digit0Key.wasPressedThisFrame)
         {
             toggle_log();
         }

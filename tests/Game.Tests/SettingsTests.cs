@@ -230,6 +230,9 @@ public class SettingsTests
         host.Command("click GUI:X");                                               // the log's close button
         host.Frame();
         Assert.DoesNotContain(GUI.drawn, t => t.Contains("Secret trigger activated!"));
+        host.Command("key escape down"); host.Command("key digit0"); host.Command("key escape up");   // Esc held, then 0
+        Assert.Contains(GUI.drawn, t => t.Contains("Secret trigger activated!"));
+        host.Command("click GUI:X");
 
         // T + 0: the texture report; the same keys again close it.
         host.Command("key t down"); host.Command("key digit0"); host.Command("key t up");
