@@ -79,9 +79,11 @@ public static partial class GameDataManager
         string file_name = get_data_file_name(content_type);
         lock (m_write_to_file_lock)
         {
-            FileStream fs = File.Create(file_name);
-            bf.Serialize(fs, m_game_data);
-            fs.Close();
+            using (MemoryStream ms = new MemoryStream())
+            {
+                bf.Serialize(ms, m_game_data);
+                File.WriteAllBytes(file_name, ms.ToArray());
+            }
         }
     }
 
