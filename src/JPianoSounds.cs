@@ -549,7 +549,7 @@ public class JPianoSounds : MonoBehaviour
 
         if (audioFileName == m_current_used_BgMusic_fileName)//bg music stayed the same file
         {
-            if (false == loop_changed || false == bpm_changed)
+            if (false == loop_changed && false == bpm_changed)
             {
                 m_is_BgMusic_active = true;
                 yield break;
@@ -651,7 +651,7 @@ public class JPianoSounds : MonoBehaviour
 
         if (play)
         {
-            PlayBgMusic(bpm);
+            PlayBgMusic();
         }
     }
 
