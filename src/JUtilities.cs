@@ -623,8 +623,10 @@ public static class JUtilities
                 keys_to_remove.Add(time_holder.Key);
 
                 var holder = time_holder.Value;
-                // A destroyed or null gobj throws here. The catch then logs, and this pass removes
-                // no entries at all, because removed_expired is skipped.
+                // A destroyed or null gobj is skipped, and its entry is still removed with the rest.
+                if (holder.gobj == null)
+                    continue;
+
                 holder.gobj.SetActive(false);
 
                 // With a null queue the object is only deactivated and kept by no pool.
