@@ -296,7 +296,7 @@ public class J_sound_manager : MonoBehaviour {
             // index 5 on, so "Wait:1.5" waits 1.5 s. Text that is not a number after the prefix
             // makes float.Parse throw and ends the coroutine with the busy flag left true.
             if (file.IndexOf("Wait:") >= 0) {
-                var time = float.Parse(file.Substring(5));
+                var time = float.Parse(file.Substring(5), System.Globalization.CultureInfo.InvariantCulture);
                 yield return new WaitForSeconds(time);
                 continue;
             }
