@@ -791,6 +791,7 @@ public class LeftPanel : MonoBehaviour
 
         if (Instance != null)
         {
+            Instance.m_midi_connected_sign.SetActive(is_connected);
             Instance.m_velocity_slider.SetActive(is_connected);
             Instance.m_midi_disconnected_sign.SetActive(!is_connected);        
 

@@ -11,6 +11,7 @@ using static TestGame;
 public class MidiInputTests
 {
     const string Velocity = "AlertCanvas/LeftPanel/Slider_Velocity";
+    const string ConnectedSign = "AlertCanvas/LeftPanel/m_midi_connected_sign";
 
     [Fact]
     public void C_and_E_on_the_title_moves_on_as_the_start_button_does() => InFreshGame(host =>
@@ -34,10 +35,12 @@ public class MidiInputTests
         Assert.False(LeftPanel.is_midi_connected());
         Assert.NotNull(GameObject.Find("AlertCanvas/LeftPanel/Button_MidiDisconnected"));
         Assert.Null(GameObject.Find(Velocity));
+        Assert.Null(GameObject.Find(ConnectedSign));
         MidiPlugin.Instance.ConnectDevice("MIDI keyboard");
         host.Frame(); host.Frame();
         Assert.True(LeftPanel.is_midi_connected());
         Assert.Null(GameObject.Find("AlertCanvas/LeftPanel/Button_MidiDisconnected"));
+        Assert.NotNull(GameObject.Find(ConnectedSign));
 
         int played = AudioSource.played.Count;
         host.Command("note 67 90");
