@@ -511,6 +511,8 @@ namespace Mirelix
                 // Each other player is shown on the level they would play next, one past their
                 // highest finished.
                 var index_of_map_button_to_connect_to = sub_player.highest_levelIndex_finished + 1;
+                if (index_of_map_button_to_connect_to >= MapLevelButtons.Count)
+                    index_of_map_button_to_connect_to = MapLevelButtons.Count - 1;
                 sub_player_profile.transform.SetParent(MapLevelButtons[index_of_map_button_to_connect_to].transform, false);
 
                 Sprite player_character_sprite = PlayerCharacters.Instance.m_characters_sprites[sub_player.active_character_index];   
