@@ -22,7 +22,7 @@ public static class UnfoldScore
       {
         Measure measure = part.Measures[i];
         // repeat_start_i starts at 0, so a backward repeat with no forward sign before it repeats
-        // from the first measure.
+        // from the first measure, or from the measure after the last unfolded section.
         if(measure.RepeatForward)
         {
           repeat_start_i = i;
@@ -51,6 +51,7 @@ public static class UnfoldScore
           // Example: start 2, end 5, times 2, no endings gives 8 measures at 2..9. i becomes 9 and
           // the loop goes on at 10.
           i = repeat_start_i + repeat2_measures.Count - 1; //move i to the end of the repeated bar
+          repeat_start_i = i + 1;
         }
       }
     }

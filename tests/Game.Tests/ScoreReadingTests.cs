@@ -51,5 +51,10 @@ public class ScoreReadingTests
         UnfoldScore.UnfoldRepeatSign(score);
         Assert.Equal(new[] { 1, 2, 3, 1, 2, 4 }, score.Parts[0].Measures.Select(m => m.MeasureNumber));
         Assert.True(score.Parts[0].Measures.Last().IsLastRepeatCopy);
+
+        var part = new Part();   // two backward repeats, no forward sign: the second repeats from after the first
+        part.Measures.AddRange(Enumerable.Range(1, 4).Select(i => new Measure { MeasureNumber = i, RepeatBackwardTimes = i % 2 == 0 ? 2 : 0 }));
+        UnfoldScore.UnfoldRepeatSign(new Score { Parts = { part } });
+        Assert.Equal(new[] { 1, 2, 1, 2, 3, 4, 3, 4 }, part.Measures.Select(m => m.MeasureNumber));
     }
 }
