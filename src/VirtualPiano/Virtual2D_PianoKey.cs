@@ -138,7 +138,8 @@ namespace VirtualPiano
             if (!string.IsNullOrEmpty(highlightText) && noteLabelText != null)
             {
                 // 保存原始标签文本
-                originalNoteLabel = noteLabelText.text;
+                if (originalNoteLabel == null)
+                    originalNoteLabel = noteLabelText.text;
                 
                 // 显示高亮文本
                 SetNoteLabel(highlightText);
@@ -157,13 +158,15 @@ namespace VirtualPiano
             }
             
             // 恢复正常颜色
-            keyImage.color = normalColor;
+            if (!m_IsPressed)
+                keyImage.color = normalColor;
             
             // 如果已修改过标签，恢复原始标签
             if (!string.IsNullOrEmpty(originalNoteLabel))
             {
                 SetNoteLabel(originalNoteLabel);
             }
+            originalNoteLabel = null;
         }
         
         /// <summary>
