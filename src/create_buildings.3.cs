@@ -446,7 +446,7 @@ public partial class create_buildings : MonoBehaviour {
             Debug.LogError(string.Format("measureStart={0} is bigger then the number of measures in the part={1}", measureStart, part.Measures.Count));
             measureStart = -1;
         }
-        if (measureStart > measureEnd) {
+        if (measureEnd > 0 && measureStart > measureEnd) {
             Debug.LogError(string.Format("measureStart={0} is bigger then measureEnd={1}", measureStart, measureEnd));
             measureStart = -1;
             measureEnd = -1;
