@@ -179,8 +179,11 @@ public partial class create_buildings : MonoBehaviour
                         // Duration is in MusicXML divisions per quarter. Example: Duration 6 with
                         // divisions 4 gives 1.5 quarters.
                         double note_quarters_duration = ((double)note.Duration) / divisions;
-                        music_current_time_in_quarters += note_quarters_duration;
-                        x_placement += note_quarters_duration * quarter_note_x_space;
+                        if ((staff_notes_i == measure_notes.Count - 1) || (does_this_note_NOT_move_time(note, measure_notes[staff_notes_i + 1]) == false))
+                        {
+                            music_current_time_in_quarters += note_quarters_duration;
+                            x_placement += note_quarters_duration * quarter_note_x_space;
+                        }
                         staff_notes_i++;
                         continue;
                     }
@@ -375,8 +378,8 @@ public partial class create_buildings : MonoBehaviour
         float barline_x_size = 0.2f;
 
 
-        // The scale, position and parent are set on the object returned as the prefab itself, not
-        // on a new instance. Its height equals building_box_height and it is centred vertically on
+        // The scale, position and parent are set on a new instance of the prefab. Its height
+        // equals building_box_height and it is centred vertically on
         // the staff.
         barline_prefab.transform.localScale = new Vector3(barline_x_size, building_box_height, 1);
 
