@@ -668,7 +668,7 @@ public partial class create_buildings : MonoBehaviour
     {
         // A note on a line (even number) has its dot raised one step into the space. Odd numbers
         // are already in a space.
-        if (note_number % 2 != 1)
+        if (note_number % 2 == 0)
         {
             note_y += step;
         }
