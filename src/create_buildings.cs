@@ -315,10 +315,9 @@ public partial class create_buildings : MonoBehaviour
         bool first_building_to_be_built = true;
         for (int staffI = 0; staffI < m_score_number_of_staves; staffI++)
         {
-            // included_staves is tested against staffI + 1, not against a shifted bit. Staff 0
-            // tests value 1, staff 1 tests value 2, and staff 2 tests value 3, so staff 2 passes
-            // if either of the two low bits is set. UInt32.MaxValue passes every staff.
-            if (((this_level.included_staves) & (staffI + 1)) == 0) continue;
+            // included_staves holds one bit per staff. Staff 0 tests bit 0, staff 1 tests bit 1,
+            // and staff 2 tests bit 2. UInt32.MaxValue passes every staff.
+            if (((this_level.included_staves) & (1u << staffI)) == 0) continue;
 
             // if there are two or more staves the upper staff stands on the middle pillars
             int lower_floors_height = m_lower_building_pillar_height;

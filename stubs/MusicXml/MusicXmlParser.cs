@@ -14,7 +14,7 @@ namespace MusicXml
     {
         /// <summary>
         /// measureStart/measureEnd: 1-based positions in a part, 0 = no limit. hands: the level's staff
-        /// mask, tested as the game tests its staves (hands &amp; score staff, create_buildings.cs:294),
+        /// mask, tested as the game tests its staves (one bit a staff: staff 1 is bit 0, create_buildings.init_level),
         /// 0 = every staff. They only bound the statics: Score_min_midi/Score_max_midi count the notes
         /// of the range on those staves; ScoreStaff_ClefSign_dic and DoesHaveBeams the range on every
         /// staff. Every measure stays in the score: the game cuts the range itself (create_buildings.3.cs).
@@ -128,7 +128,7 @@ namespace MusicXml
                                         else note.Dynamics ??= (MeasureDynamic)p.item;
                                         pending.Remove(p);
                                     }
-                                    if (inRange && (hands <= 0 || (hands & note.ScoreStaff) != 0))
+                                    if (inRange && (hands <= 0 || (hands & (1 << (note.ScoreStaff - 1))) != 0))
                                     {
                                         int midi = Midi(note.Pitch);
                                         Score.Score_min_midi = Math.Min(Score.Score_min_midi, midi);
