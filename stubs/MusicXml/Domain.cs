@@ -11,7 +11,7 @@ namespace MusicXml.Domain
         public List<Part> Parts = new List<Part>();
         public double Tenths;                          // <defaults><scaling><tenths>, 40 when absent
         public List<string> SoftwareName = new List<string>();
-        public ulong SoftwareNameIdentifier;           // bit 0x2: a "ThinkTime" export (create_buildings.2.cs:637)
+        public ulong SoftwareNameIdentifier;           // bit 0x2: a "ThinkTime" export (create_buildings.is_up_slur_curve)
         public int NumberOfScoreStaves;                // staves of all parts, numbered 1.. across parts
 
         // Set by the last GetScoreFromString, over the measures and staves the level plays.

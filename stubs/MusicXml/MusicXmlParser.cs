@@ -17,7 +17,7 @@ namespace MusicXml
         /// mask, tested as the game tests its staves (one bit a staff: staff 1 is bit 0, create_buildings.init_level),
         /// 0 = every staff. They only bound the statics: Score_min_midi/Score_max_midi count the notes
         /// of the range on those staves; ScoreStaff_ClefSign_dic and DoesHaveBeams the range on every
-        /// staff. Every measure stays in the score: the game cuts the range itself (create_buildings.3.cs).
+        /// staff. Every measure stays in the score: the game cuts the range itself (create_buildings.Fill_music_notes_from_part).
         /// </summary>
         public static Score GetScoreFromString(string xml, int hands, int measureStart, int measureEnd)
         {

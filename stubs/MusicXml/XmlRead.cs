@@ -1,5 +1,5 @@
 // Replacement of the MusicXML library the game calls: small reading helpers for the parser
-// (namespace MusicXml.Helpers, which create_buildings.3.cs names in a using).
+// (namespace MusicXml.Helpers, which create_buildings.PartsAndStripes.cs names in a using).
 using System.Globalization;
 using System.Xml;
 
