@@ -52,10 +52,10 @@ public class DownloadAssets : MonoBehaviour
         m_files_already_queues_for_download.Add(fileName);
 
         //=== Check if we have downloaded this file, before=== So we wont have to download it again...
-        long ddd;
-        if (GameDataManager.m_game_data.DownloadedAsset_MD5.TryGetValue(fileName, out ddd))
+        long saved_md5;
+        if (GameDataManager.m_game_data.DownloadedAsset_MD5.TryGetValue(fileName, out saved_md5))
         {
-            if (ddd == md5)
+            if (saved_md5 == md5)
             {//nothing has changed...
                 return;
             }
@@ -136,10 +136,10 @@ public class DownloadAssets : MonoBehaviour
                 {
                     //=== SAVE data for next time ===
                     //save ONLY once in 10 seconds...
-                    var nowww = DateTime.UtcNow;
-                    if ((nowww - m_last_time_master_data_was_saved).TotalSeconds > 10)
+                    var now = DateTime.UtcNow;
+                    if ((now - m_last_time_master_data_was_saved).TotalSeconds > 10)
                         GameDataManager.SaveGameDataJson(JFileDataType.MasterGameDataSession);
-                    m_last_time_master_data_was_saved = nowww;
+                    m_last_time_master_data_was_saved = now;
                 }
                 
                 Debug.Log($"File {fileName} downloaded and saved to: {savePath}");

@@ -623,7 +623,7 @@ public static class GameScore
         m_num_of_notes_skipped_radial = load_progress_bar(canvas, "UI/RadialNotesWereMissed");
         m_num_of_notes_skipped_radial.transform.SetParent(score_radial_panel.transform);
         // Twice the size delta is used as the spacing width. For example a width of 50 gives
-        // radial_width 100, diff_x 140 and food_df 125. The radials then sit at x = -125, -265,
+        // radial_width 100, diff_x 140 and first_radial_offset_x 125. The radials then sit at x = -125, -265,
         // -405 and -545.
         float radial_width = m_num_of_notes_skipped_radial.GetComponent<RectTransform>().sizeDelta.x * 2;
 
@@ -641,18 +641,18 @@ public static class GameScore
 
         float y = 40;
         float space_between_radials = 40;
-        float food_df = 100;
+        float first_radial_offset_x = 100;
         float diff_x = radial_width + space_between_radials;
-        food_df += radial_width / 4;
+        first_radial_offset_x += radial_width / 4;
 
-        set_progressBar_element_anchored_position(m_num_of_notes_hit_radial, -food_df, y);
-        set_progressBar_element_anchored_position(m_num_of_notes_skipped_radial, -food_df - diff_x, y);
-        set_progressBar_element_anchored_position(m_num_of_notes_incorrect_radial, -food_df - diff_x * 2, y);
-        set_progressBar_element_anchored_position(m_notes_released_not_in_time_radial, -food_df - diff_x * 3, y);
+        set_progressBar_element_anchored_position(m_num_of_notes_hit_radial, -first_radial_offset_x, y);
+        set_progressBar_element_anchored_position(m_num_of_notes_skipped_radial, -first_radial_offset_x - diff_x, y);
+        set_progressBar_element_anchored_position(m_num_of_notes_incorrect_radial, -first_radial_offset_x - diff_x * 2, y);
+        set_progressBar_element_anchored_position(m_notes_released_not_in_time_radial, -first_radial_offset_x - diff_x * 3, y);
 
         // This undoes the quarter-width offset, so the labels are placed from the base offset of
         // 100 and not from the radial offset.
-        food_df -= radial_width / 4;
+        first_radial_offset_x -= radial_width / 4;
 
         // ----------------------- labeling the radials:
         
@@ -665,10 +665,10 @@ public static class GameScore
 
         y = 20;
 
-        JUtilities.set_anchored_position(TMP_Correct.gameObject, (-food_df - space_between_radials + 6), y);
-        JUtilities.set_anchored_position(TMP_Skipped.gameObject, (-food_df - space_between_radials - diff_x), y);
-        JUtilities.set_anchored_position(TMP_Wrong.gameObject, (-food_df - space_between_radials - diff_x * 2 + 11), y);
-        JUtilities.set_anchored_position(TMP_Accuracy.gameObject, (-food_df - space_between_radials - diff_x * 3), y);
+        JUtilities.set_anchored_position(TMP_Correct.gameObject, (-first_radial_offset_x - space_between_radials + 6), y);
+        JUtilities.set_anchored_position(TMP_Skipped.gameObject, (-first_radial_offset_x - space_between_radials - diff_x), y);
+        JUtilities.set_anchored_position(TMP_Wrong.gameObject, (-first_radial_offset_x - space_between_radials - diff_x * 2 + 11), y);
+        JUtilities.set_anchored_position(TMP_Accuracy.gameObject, (-first_radial_offset_x - space_between_radials - diff_x * 3), y);
 
     }
 

@@ -136,12 +136,12 @@ public static class JBezierNoteCurve
 
     if(tied_curve_on_the_same_pos)
     {
-      float tmp = 1.0f;
+      float up_or_down = 1.0f;
       if(!is_up_curve)
-        tmp = -1.0f;
+        up_or_down = -1.0f;
       // When the caller flags a curve as sharing its position with another, the start is pushed a
       // further eighth of the box height away from the notes, in the curve's direction.
-      start_position.y = start_position.y + tmp * building_box_height / 8;
+      start_position.y = start_position.y + up_or_down * building_box_height / 8;
     }
     Vector3 controlPoint1;
     Vector3 controlPoint2;

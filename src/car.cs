@@ -1430,10 +1430,10 @@ public class car : MonoBehaviour
             if (m_notesIds_already_fired_at.Contains(target_note_data.id))
             {
                 m_notesIds_already_fired_at_more_than_once.Add(target_note_data.id);
-                int incorrect_notes_left2 = GameScore.note_is_incorrect(m_wrong_note_text);
+                int incorrect_notes_left = GameScore.note_is_incorrect(m_wrong_note_text);
                 // A return happens only when lives are gone and mission_failed did not take over.
                 // This is the case outside the running stage.
-                if (incorrect_notes_left2 <= 0 && !mission_failed())
+                if (incorrect_notes_left <= 0 && !mission_failed())
                 {
                     return;
                 }
@@ -1462,8 +1462,8 @@ public class car : MonoBehaviour
             //if we are in Started stage mark wrong note
             if (m_game_stage == GameStage.Started)
             {
-                int incorrect_notes_left22 = GameScore.note_is_incorrect(m_wrong_note_text);
-                if (incorrect_notes_left22 <= 0 && !mission_failed())
+                int incorrect_notes_left = GameScore.note_is_incorrect(m_wrong_note_text);
+                if (incorrect_notes_left <= 0 && !mission_failed())
                 {
                     return;
                 }

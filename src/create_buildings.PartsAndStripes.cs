@@ -649,17 +649,17 @@ public partial class create_buildings : MonoBehaviour {
             return num_of_words_found;
             }
         foreach (MusicXml.Domain.MeasureWord mw in measure.Words) {
-            string a1="";
+            string default_xy_text="";
             // float.MinValue marks a coordinate that is not set, and those coordinates are left
             // out.
             if (mw.defaultX!=float.MinValue) {
-                a1 = string.Format("(X, Y) = ({0},{1})", mw.defaultX, mw.defaultY);
+                default_xy_text = string.Format("(X, Y) = ({0},{1})", mw.defaultX, mw.defaultY);
                 }
-            string a2 = "";
+            string relative_xy_text = "";
             if (mw.relativeX != float.MinValue) {
-                a2 = string.Format("REL(X, Y) = ({0},{1})", mw.relativeX, mw.relativeY);
+                relative_xy_text = string.Format("REL(X, Y) = ({0},{1})", mw.relativeX, mw.relativeY);
                 }
-            sb_words.AppendLine(string.Format("measure {0} words={1} staff={2} valign={3} halign={4} {5} {6}", measure_counter,  mw.Word, mw.staff, mw.valign, mw.halign, a1, a2));
+            sb_words.AppendLine(string.Format("measure {0} words={1} staff={2} valign={3} halign={4} {5} {6}", measure_counter,  mw.Word, mw.staff, mw.valign, mw.halign, default_xy_text, relative_xy_text));
             num_of_words_found++;
             }
         return num_of_words_found;
@@ -756,7 +756,6 @@ public partial class create_buildings : MonoBehaviour {
             double this_duration = kvp.Value;
             int voice_num = kvp.Key;
             if (this_duration != prev_duration) {
-                double drnd = Math.Round(prev_duration,3);
                 double trnd = Math.Round(this_duration,3);
                 if (mdo_round < trnd) {
                     string s2 = string.Format(" - measure {0} Voice {1} has a duration of {2} which is bigger than the duration outcome of the measure {3} (after following all backwards and forward instructions). MusicXML file need to be fixed !", measure_num, voice_num, trnd, mdo_round);

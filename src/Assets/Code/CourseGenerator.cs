@@ -2135,10 +2135,10 @@ This is when you can shoot the note. Press the @@C note on your keybord",
                 return -1;
             }
 
-            int char_2 = note[dash_index + 1];
+            int finger_char = note[dash_index + 1];
             // Subtracting 48, the code of the character '0', turns a digit character into its
             // value. Any character other than '1' to '5' falls outside the range and is rejected.
-            int val = char_2 - 48;
+            int val = finger_char - 48;
             if (val < 1 || val > 5)
             {
                 JLogger.Instance.JDebug_Error($"illegal finger number={val}  note={note}", null, JLogger.WarningLevel.L3_Important);
@@ -2213,11 +2213,11 @@ This is when you can shoot the note. Press the @@C note on your keybord",
             nomerator = 0;
             denominator = 1;
 
-            bool b1 = (fraction.IndexOf("/") >= 0);
-            bool b2 = (fraction.IndexOf("\\") >= 0);
+            bool has_slash = (fraction.IndexOf("/") >= 0);
+            bool has_backslash = (fraction.IndexOf("\\") >= 0);
 
             //no slash, so we have an integer
-            if (!b1 && !b2)
+            if (!has_slash && !has_backslash)
             {
                 denominator = 1;
                 nomerator = JUtilities.convert_to_int(fraction, -1);
@@ -2228,7 +2228,7 @@ This is when you can shoot the note. Press the @@C note on your keybord",
             }
 
             // we have a slash(s)
-            if (b2)
+            if (has_backslash)
                 fraction = fraction.Replace("\\", "/");
 
             string[] num_denom = fraction.Split('/');

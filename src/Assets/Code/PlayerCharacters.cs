@@ -437,25 +437,25 @@ namespace Assets.Code
                 return;
             }
 
-            var son3 = JUtilities.GameObject_get_multiple_sons_recursive(slot, "Active");
-            if (son3 == null)
+            var star_images = JUtilities.GameObject_get_multiple_sons_recursive(slot, "Active");
+            if (star_images == null)
             {
                 // an error occurred - internal error. it means that in the prefab we changed the son name and didnt get that updated
                 return;
             }
 
-            if (num_of_stars > son3.Count)
+            if (num_of_stars > star_images.Count)
             {
-                num_of_stars = son3.Count;
+                num_of_stars = star_images.Count;
             }
 
             for (int i = 0; i < num_of_stars; i++)
             {
-                son3[i].SetActive(true);
+                star_images[i].SetActive(true);
             }
-            for (int i = num_of_stars; i < son3.Count; i++)
+            for (int i = num_of_stars; i < star_images.Count; i++)
             {
-                son3[i].SetActive(false);
+                star_images[i].SetActive(false);
             }
         }
 
