@@ -92,12 +92,12 @@ public class CharacterListScript : MonoBehaviour {
          //Check if the character we are at is already in use by another SubPlayer
          if (is_active_subPlayer) { //if it is in use, replace the character icon with a Close02 icon Image
             characterType_Gobj.transform.localScale = new Vector3(4.0f, 4.0f, 4.0f);
-            JUtilities.set_GameObject_son_sprite (character_slot_gobj, "Icon", "Icon_PictoIcon_Close02", PlayerCharacters.Instance.m_characters_icons);
+            JUtilities.set_GameObject_son_sprite (character_slot_gobj, "Icon", PlayerCharacters.IN_USE_ICON, PlayerCharacters.Instance.m_characters_icons);
          }
          else {
             if (is_character_locked)  {
                characterType_Gobj.transform.localScale = new Vector3(4.0f, 4.0f, 4.0f);
-               JUtilities.set_GameObject_son_sprite (character_slot_gobj, "Icon", "Icon_ImageIcon_Lock02_Lock_btn", PlayerCharacters.Instance.m_characters_icons);
+               JUtilities.set_GameObject_son_sprite (character_slot_gobj, "Icon", PlayerCharacters.LOCK_ICON, PlayerCharacters.Instance.m_characters_icons);
             } else {
                characterType_Gobj.transform.localScale = Vector3.one;
                JUtilities.set_GameObject_sprite (JUtilities.GameObject_get_son_recursive(character_slot_gobj, "Icon"), cd.icon_sprite);

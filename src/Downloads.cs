@@ -155,7 +155,7 @@ public class Downloads : MonoBehaviour
         {
             text_filter = "";
         }
-        int defaultProductGroup = 1;
+        int defaultProductGroup = GameDataManager.DEFAULT_PRODUCT_GROUP;
 
         return $"JaldeRix/GetProductsDescription?ProductKey={GameDataManager.m_game_data.ProductKey}&level_filter={level_filter}&text_filter={text_filter}&defaultProductGroup={defaultProductGroup}&get_only_free_products={get_only_free_products}&productIds_not_to_send_str={productIds_not_to_send_str}&PlayerId={GameDataManager.m_game_data.PlayerId}&UAUserId={uaUserId}&MasterCode=MASTER_CODE_PLACEHOLDER&Code={id}&Codet={ticks}&EnvUsername={Environment.UserName}&EnvMachine={Environment.MachineName}&EnvDomain={envDomain}";
     }

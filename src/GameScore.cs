@@ -76,7 +76,7 @@ public static class GameScore
                 return 0;
             }
 
-            int result = (int) System.Math.Round((double) ((double) (m_correct_notes - m_incorrect_notes) * 100.0 / (double) m_num_of_notes));
+            int result = (int) System.Math.Round((double) (m_correct_notes - m_incorrect_notes) * 100.0 / (double) m_num_of_notes);
             if (result < 0)
                 result = 0;
             if (result > 100)

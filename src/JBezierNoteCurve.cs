@@ -148,8 +148,7 @@ public static class JBezierNoteCurve
     get_bezier_control_points(is_up_curve, start_position, end_position, out controlPoint1, out controlPoint2, building_box_height);
     // The curve is drawn with 25 segments, and the width and color are set by the caller's color
     // argument.
-    GameObject curve = BezierCurveRenderer.CreateBezierCurve(start_position, end_position, controlPoint1, controlPoint2, 25, 0.6f, 1.8f, 0.6f, color);
-    return curve;
+    return BezierCurveRenderer.CreateBezierCurve(start_position, end_position, controlPoint1, controlPoint2, 25, 0.6f, 1.8f, 0.6f, color);
   }
   
   private static void get_bezier_control_points(bool is_up_curve, Vector3 startPoint, Vector3 endPoint, out Vector3 controlPoint1, out Vector3 controlPoint2, float building_box_height)

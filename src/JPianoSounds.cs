@@ -750,8 +750,7 @@ public class JPianoSounds : MonoBehaviour
         int octave = (midi_number / 12) - 1; //  /12 number of keys in a row starting with first c
         int keyIndex = midi_number % 12; // gives the index of the key within the current octave
 
-        var file_resorce = "Sounds/Piano01/" + OneOctaveNoteNamesCDE_sharp[keyIndex] + octave.ToString();
-        return file_resorce;
+        return "Sounds/Piano01/" + OneOctaveNoteNamesCDE_sharp[keyIndex] + octave.ToString();
     }
 
 }

@@ -1248,8 +1248,7 @@ public static class JUtilities
         // eventData must be a PointerEventData or the cast throws; a raycast that hit nothing
         // gives null.
         GameObject gobj = ((PointerEventData)eventData).pointerCurrentRaycast.gameObject;
-        GameObject ret = JUtilities.get_gobj_parent_recursive(gobj, parent_start_text);
-        return ret;
+        return JUtilities.get_gobj_parent_recursive(gobj, parent_start_text);
     } // ()
 
     /// <summary>
@@ -1265,8 +1264,7 @@ public static class JUtilities
         if (mesh_render == null)
             return Vector3.zero;
 
-        Vector3 vec = mesh_render.bounds.size;
-        return vec;
+        return mesh_render.bounds.size;
     } // ()
 
 
@@ -1646,8 +1644,7 @@ public static class JUtilities
     static public Vector2 get_TMP_anchored_position(TMP_Text UI_element)
     {
         var rectTransform = UI_element.GetComponent<RectTransform>();
-        Vector2 v = rectTransform.anchoredPosition;
-        return v;
+        return rectTransform.anchoredPosition;
     }
 
     static public Vector2 move_TMP_anchored_position(TMP_Text UI_element, float delta_x, float delta_y)
@@ -1750,10 +1747,10 @@ public static class JUtilities
 
             light.intensity = value;
 
-            RenderSettings.skybox.SetFloat("_Exposure", (float)value);
+            RenderSettings.skybox.SetFloat("_Exposure", value);
             // The sky colour is scaled from its colour at start, not from the previous frame, so
             // repeated frames do not compound.
-            RenderSettings.ambientSkyColor = factor_color(skybox_start_color, (float)value);
+            RenderSettings.ambientSkyColor = factor_color(skybox_start_color, value);
             RenderSettings.reflectionIntensity = value;
 
             yield return null;
@@ -1762,8 +1759,8 @@ public static class JUtilities
         // The end values are set after the loop because the last frame usually stops short of
         // progress 0.
         light.intensity = end_value;
-        RenderSettings.skybox.SetFloat("_Exposure", (float)end_value);
-        RenderSettings.ambientSkyColor = factor_color(skybox_start_color, (float)end_value);
+        RenderSettings.skybox.SetFloat("_Exposure", end_value);
+        RenderSettings.ambientSkyColor = factor_color(skybox_start_color, end_value);
         RenderSettings.reflectionIntensity = end_value;
     } // ()
 

@@ -227,8 +227,7 @@ public class J_sound_manager : MonoBehaviour {
         if (audioSource.clip == null) {
             return null;
         }
-        string name = audioSource.clip.name;
-        return name;
+        return audioSource.clip.name;
 
     }
 

@@ -570,7 +570,7 @@ public partial class create_buildings : MonoBehaviour
         // the dividor of bars is the building_box_height
         // combining everything will be [ bars = building_box_height * tenths / 10 / 4 ]
 
-        float tenths_to_meters = (float)building_box_height / (4 * (float)m_musicXML_tenths);
+        float tenths_to_meters = building_box_height / (4 * (float)m_musicXML_tenths);
 
         float building_box_height_quarter = building_box_height / 8; // each bar is composed of 8 quarters
 

@@ -435,7 +435,7 @@ public partial class create_buildings : MonoBehaviour {
 
         // Builds a lead-in building placed one quarter space plus 10 units left of x=0, before the
         // first measure.
-        create_a_measure_building(staff_i, pillar_height, building_box_height, (int)quarter_normelized_x_space, -(int)quarter_normelized_x_space-10 , false);
+        create_a_measure_building(staff_i, pillar_height, building_box_height, quarter_normelized_x_space, -quarter_normelized_x_space-10 , false);
 
         double last_time_in_q_from_start=0;
         JMeasureData[] measure_data_array = get_measure_data_array(staff_i, part.Measures.Count);
@@ -591,7 +591,7 @@ public partial class create_buildings : MonoBehaviour {
         // Single-digit signatures get 0.4 quarter of room. Any two-digit beat count or beat type
         // gets 0.8.
         if (beats < 10 && beat_type < 10) {
-            return (float)0.4f;
+            return 0.4f;
             }
 
         //2021 new: 34/4 and 44/4 are very compact. and 54/4 is over the staff limits.

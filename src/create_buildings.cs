@@ -719,7 +719,7 @@ public partial class create_buildings : MonoBehaviour
 
     static void set_step_and_middle_pillars()
     {
-        m_staff_step = (float)m_building_box_height / 8f;
+        m_staff_step = m_building_box_height / 8f;
         // The middle pillars are half the box height, truncated to an int. A box of 20 gives 10.
         m_pillar_height_between_floors = (int)(m_building_box_height / 2f);
     }
@@ -834,7 +834,7 @@ public partial class create_buildings : MonoBehaviour
     {
         // This is the same step as m_staff_step when the box height was squeezed, so the numbers
         // line up with the floors.
-        float building_staff_step = ( (float)m_building_box_height) / 8;
+        float building_staff_step = m_building_box_height / 8;
 
         foreach (JNoteData note_data in notes_data)
         {

@@ -327,7 +327,7 @@ public class PlayLevelTests
         GameDataManager.GetSubPlayer().passed_training_in_highest_unlocked_level = start != "Btn_Train";     // Play is open once training is passed
         host.Command($"click {Map}LevelButton_{level}");
         host.Command("click LevelMap/NewCourse/Button_Continue");     // the course's first level: its start panel
-        Assert.True(WaitFor(host, () => GameObject.Find("MainGame/Canvas/Play_Options/Btn_Train") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
+        Assert.True(WaitFor(host, () => GameObject.Find(Canvas + "Play_Options/Btn_Train") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
         var notes = create_buildings.Instance.m_grand_staff_notes_data.Where(n => !n.SkipBecauseOfTie).ToArray();
         Assert.NotEmpty(notes);
 

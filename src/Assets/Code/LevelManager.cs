@@ -428,7 +428,7 @@ namespace Assets.Code
             string productVersions = "1";
 
             StringBuilder client_products = new StringBuilder();
-            int defaultProductGroupID = 1;
+            int defaultProductGroupID = GameDataManager.DEFAULT_PRODUCT_GROUP;
             if (download_products != null)
             {
                 defaultProductGroupID = -1;
@@ -1638,7 +1638,7 @@ namespace Assets.Code
             if (!sub_player.last_characters_used.Contains(character_number_to_add))
             {
                 //this is the most likely path since this means that this is a new character which isnt in the list 
-                if (sub_player.last_characters_used.Count > 6)
+                if (sub_player.last_characters_used.Count > GameDataManager.LAST_CHARACTERS_LIST_SIZE)
                 {//remove oldest
                     sub_player.last_characters_used.RemoveAt(0);
                 }

@@ -384,7 +384,7 @@ namespace Assets.Code
                 score = -1 * score;   // make - to +
             }
 
-            int calculated_val = ((int)score)/10;
+            int calculated_val = score/10;
 
             if (calculated_val <= min_duration)
             {
