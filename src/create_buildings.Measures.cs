@@ -368,8 +368,8 @@ public partial class create_buildings : MonoBehaviour
 
     private void add_barline(GameObject building, double x_pos, int pillar_height, float building_box_height, Color color)
     {
-        GameObject barline_prefab = JUtilities.get_GameObject(m_notes_prefabs, "CLine");
-        if (barline_prefab == null)
+        GameObject barline_gobj = JUtilities.get_GameObject(m_notes_prefabs, "CLine");
+        if (barline_gobj == null)
         {
             JLogger.Instance.JDebug_Error("cant find prefab CLine");
             return;
@@ -381,9 +381,9 @@ public partial class create_buildings : MonoBehaviour
         // The scale, position and parent are set on a new instance of the prefab. Its height
         // equals building_box_height and it is centred vertically on
         // the staff.
-        barline_prefab.transform.localScale = new Vector3(barline_x_size, building_box_height, 1);
+        barline_gobj.transform.localScale = new Vector3(barline_x_size, building_box_height, 1);
 
-        Renderer r = barline_prefab.GetComponent<Renderer>();
+        Renderer r = barline_gobj.GetComponent<Renderer>();
         if (r == null)
         {
             JLogger.Instance.JDebug_Error("cant find renderer in prefab CLine");
@@ -395,12 +395,12 @@ public partial class create_buildings : MonoBehaviour
         // so we must use this value negative
         float barline_z = -r.bounds.max.z;
 
-        barline_prefab.transform.position = new Vector3((float)x_pos, pillar_height + building_box_height / 2f, barline_z);
+        barline_gobj.transform.position = new Vector3((float)x_pos, pillar_height + building_box_height / 2f, barline_z);
 
-        barline_prefab.transform.SetParent(building.transform);
-        JUtilities.set_object_color(barline_prefab, color);
+        barline_gobj.transform.SetParent(building.transform);
+        JUtilities.set_object_color(barline_gobj, color);
 
-        m_repeat_signs.Add(barline_prefab);
+        m_repeat_signs.Add(barline_gobj);
     }
 
     private void add_words_to_building(int staff_i, int measure_number, GameObject building, List<MeasureWord> words, double x_placement, int pillar_height, float building_box_height, double building_x_width )
