@@ -11,7 +11,7 @@ using static TestGame;
 public class MidiInputTests
 {
     const string Velocity = "AlertCanvas/LeftPanel/Slider_Velocity";
-    const string ConnectedSign = "AlertCanvas/LeftPanel/m_midi_connected_sign";
+    const string ConnectedSign = "AlertCanvas/LeftPanel/Image_MidiConnected";
 
     [Fact]
     public void C_and_E_on_the_title_moves_on_as_the_start_button_does() => InFreshGame(host =>
