@@ -265,8 +265,10 @@ public partial class create_buildings : MonoBehaviour
 
 						var beam_data = get_beam_data(staff_i, beam_.BeamNumber, measure_notes, i, x_placement, divisions, building_box_height, pillar_height);
 
-						// A null beam data (for example from an unpitched start) is still stored,
-						// so the number counts as open until it ends.
+						// A null beam data (an unpitched start or a rest at the close) is not
+						// stored, so the number stays free for the next beam in the measure.
+						if (beam_data == null)
+							continue;
 						beam_data_dic.Add(beam_.BeamNumber, beam_data);
 
 						if(beam_data_list == null)

@@ -124,7 +124,7 @@ namespace UnityEngine
     public class MeshRenderer : Renderer { }
     public class LineRenderer : Renderer
     {
-        Vector3[] m_positions = new Vector3[0];
+        Vector3[] m_positions = new Vector3[2];     // a new line has two points, as in Unity
         public int positionCount { get => m_positions.Length; set => Array.Resize(ref m_positions, value); }
         public float startWidth { get; set; } = 1;
         public float endWidth { get; set; } = 1;

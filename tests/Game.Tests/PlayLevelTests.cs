@@ -83,6 +83,23 @@ public class PlayLevelTests
     const string Canvas = "MainGame/Canvas/";
 
     [Fact]
+    public void A_beam_closing_on_a_rest_leaves_its_number_to_the_next_beam_of_the_measure() => InFreshGame((host, _) =>
+    {
+        CloseAnnouncement(host);
+        foreach (var path in new[] { "Panels/Title/Button_Start", "Panels/Products/Button_Next", "Panels/Character_List/m_character_slots_content/#3" }) host.Command("click " + path);
+        static string Eighth(string what, string beam) => $"<note>{what}<duration>1</duration><voice>1</voice><type>eighth</type><beam number=\"1\">{beam}</beam></note>";
+        GameDataManager.m_all_levels[0].Xml = "<score-partwise><part-list><score-part id=\"P1\"/></part-list><part id=\"P1\"><measure number=\"1\">"
+            + "<attributes><divisions>2</divisions><time><beats>2</beats><beat-type>4</beat-type></time><clef><sign>G</sign><line>2</line></clef></attributes>"
+            + Eighth("<pitch><step>C</step><octave>4</octave></pitch>", "begin") + Eighth("<rest/>", "end")
+            + Eighth("<pitch><step>D</step><octave>4</octave></pitch>", "begin") + Eighth("<pitch><step>E</step><octave>4</octave></pitch>", "end")
+            + "</measure></part></score-partwise>";
+        host.Command($"click {Map}LevelButton_1");
+        host.Command("click LevelMap/NewCourse/Button_Continue");
+        Assert.True(WaitFor(host, () => GameObject.Find(Canvas + "Play_Options/Btn_Train") != null && !LevelManager.m_level_is_being_initialized, 10), "the level was not built");
+        Assert.NotNull(create_buildings.Instance.m_grand_staff_notes_data.Single(n => n.note.Pitch.Step == 'E').beam_line_gobj_list);
+    });
+
+    [Fact]
     public void Training_waits_on_a_missed_note_with_the_countdown_and_fails_at_the_end_when_the_wait_ran_out()
     {
         Play((host, notes) =>
